@@ -1,0 +1,6 @@
+namespace Camera2View.DroidLib
+{
+    public class Resource : global::_Microsoft.Android.Resource.Designer.Resource
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Services
+{
+    public class ReviewHelperStub : IReviewHelper
+    {
+        public Task LaunchReviewAsync() => Task.CompletedTask;
+    }
+}
