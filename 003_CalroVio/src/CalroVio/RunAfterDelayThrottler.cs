@@ -29,7 +29,7 @@ internal class RunAfterDelayThrottler<T>
     /// </summary>
     public async void Next(T data)
     {
-        var token = Cts.NewCts(ref _cts).Token;
+        var token = Tasks.NewCts(ref _cts).Token;
         await Task.Delay(_dueTime);
         if (token.IsCancellationRequested)
         {
@@ -41,6 +41,6 @@ internal class RunAfterDelayThrottler<T>
 
     public void Stop()
     {
-        Cts.DeleteCts(ref _cts);
+        Tasks.DeleteCts(ref _cts);
     }
 }

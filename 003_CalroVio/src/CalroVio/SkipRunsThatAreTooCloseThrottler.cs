@@ -28,7 +28,7 @@ internal class SkipRunsThatAreTooCloseThrottler<T>
 
     public async void Next(T data)
     {
-        var token = Cts.NewCts(ref _cts).Token;
+        var token = Tasks.NewCts(ref _cts).Token;
         await _activeTask;
         if (token.IsCancellationRequested)
         {
@@ -49,6 +49,6 @@ internal class SkipRunsThatAreTooCloseThrottler<T>
 
     public void Stop()
     {
-        Cts.DeleteCts(ref _cts);
+        Tasks.DeleteCts(ref _cts);
     }
 }
