@@ -1,0 +1,222 @@
+// Stand-in for AndroidX (AppCompat activity and alert dialog, Core view insets).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Graphics;
+using AView = Android.Views.View;
+
+namespace AndroidX.AppCompat.App
+{
+    public class AppCompatActivity : Android.App.Activity
+    {
+    }
+
+    /// <summary>
+    /// A box in the middle of the screen with its title, message and buttons (negative, then
+    /// positive at the right). A button runs its handler and closes the dialog.
+    /// </summary>
+    public class AlertDialog : Android.App.Dialog
+    {
+        private readonly List<(string Text, int Which, EventHandler<DialogClickEventArgs>? Handler)> _buttons = new();
+        private string? _title;
+        private string? _message;
+
+        protected AlertDialog(Context context) : base(context)
+        {
+        }
+
+        public void SetTitle(string? title) => _title = title;
+
+        public void SetMessage(string? message) => _message = message;
+
+        /// <summary>Each line's text, start, baseline and size, with the index of its button (-1 for none).</summary>
+        private List<(string Text, float X, float Y, float Size, int Button)> Lines(int width, int height, out RectF box)
+        {
+            var d = Context.SystemResources.DisplayMetrics!.Density;
+            var (left, right, pad) = (width * 0.1f, width * 0.9f, 24 * d);
+            var lines = new List<(string Text, float X, float Y, float Size, int Button)>();
+            var y = pad;
+            foreach (var (text, size) in new[] { (_title, 20 * d), (_message, 16 * d) })
+            {
+                if (text != null)
+                {
+                    y += size;
+                    lines.Add((text, left + pad, y, size, -1));
+                    y += size * 0.5f;
+                }
+            }
+            y += 2 * pad;
+            var x = right - pad;
+            foreach (var (button, index) in _buttons.Select((b, i) => (b, i)).OrderByDescending(b => b.b.Which))
+            {
+                x -= button.Text.Length * 14 * d * 0.55f;
+                lines.Add((button.Text, x, y, 14 * d, index));
+                x -= pad;
+            }
+            var top = (height - y - pad) / 2;
+            box = new RectF(left, top, right, top + y + pad);
+            return lines.Select(l => (l.Text, l.X, l.Y + top, l.Size, l.Button)).ToList();
+        }
+
+        internal override void Draw(Canvas canvas, int width, int height)
+        {
+            var lines = Lines(width, height, out var box);
+            canvas.DrawRect(new Rect((int)box.Left, (int)box.Top, (int)box.Right, (int)box.Bottom), new Paint { Color = Color.White });
+            foreach (var line in lines)
+            {
+                canvas.DrawText(line.Text, line.X, line.Y, new Paint { TextSize = line.Size });
+            }
+        }
+
+        internal override void Tap(float x, float y, int width, int height)
+        {
+            var lines = Lines(width, height, out var box);
+            if (x < box.Left || x > box.Right || y < box.Top || y > box.Bottom)
+            {
+                CancelIfCancelable();
+                return;
+            }
+            foreach (var line in lines.Where(l => l.Button >= 0))
+            {
+                var slop = line.Size;
+                if (x >= line.X - slop && x <= line.X + line.Text.Length * line.Size * 0.55f + slop && y >= line.Y - 2 * slop && y <= line.Y + slop)
+                {
+                    var button = _buttons[line.Button];
+                    button.Handler?.Invoke(this, new DialogClickEventArgs(button.Which));
+                    Dismiss();
+                    return;
+                }
+            }
+        }
+
+        public class Builder : Java.Lang.Object
+        {
+            private readonly AlertDialog _dialog;
+
+            public Builder(Context context)
+            {
+                _dialog = new AlertDialog(context);
+            }
+
+            public Builder SetTitle(string? title)
+            {
+                _dialog._title = title;
+                return this;
+            }
+
+            public Builder SetMessage(string? message)
+            {
+                _dialog._message = message;
+                return this;
+            }
+
+            public Builder SetPositiveButton(string? text, EventHandler<DialogClickEventArgs>? handler) => Button(text, -1, handler);
+
+            public Builder SetNegativeButton(string? text, EventHandler<DialogClickEventArgs>? handler) => Button(text, -2, handler);
+
+            public Builder SetCancelable(bool cancelable)
+            {
+                _dialog.SetCancelable(cancelable);
+                return this;
+            }
+
+            public AlertDialog Create() => _dialog;
+
+            public AlertDialog Show()
+            {
+                _dialog.Show();
+                return _dialog;
+            }
+
+            private Builder Button(string? text, int which, EventHandler<DialogClickEventArgs>? handler)
+            {
+                _dialog._buttons.Add((text ?? "", which, handler));
+                return this;
+            }
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.Content.Res
+{
+    public static class AppCompatResources
+    {
+    }
+}
+
+namespace AndroidX.Core.View
+{
+    public static class ViewCompat
+    {
+        /// <summary>The listener hears the window's insets once the view is on screen, as after a phone's first layout.</summary>
+        public static void SetOnApplyWindowInsetsListener(AView view, IOnApplyWindowInsetsListener? listener)
+        {
+            if (listener != null)
+            {
+                view.Post(() => listener.OnApplyWindowInsets(view, new WindowInsetsCompat(Android.Views.WindowInsets.Current.SystemWindowInsetTop)));
+            }
+        }
+    }
+
+    public interface IOnApplyWindowInsetsListener
+    {
+        WindowInsetsCompat? OnApplyWindowInsets(AView? v, WindowInsetsCompat? insets);
+    }
+
+    /// <summary>The status bar at the top; no keyboard, navigation bar or gesture areas.</summary>
+    public class WindowInsetsCompat : Java.Lang.Object
+    {
+        private readonly int _top;
+
+        internal WindowInsetsCompat(int top)
+        {
+            _top = top;
+        }
+
+        public static WindowInsetsCompat Consumed { get; } = new(0);
+
+        public Core.Graphics.Insets SystemWindowInsets => new(0, _top, 0, 0);
+
+        public Core.Graphics.Insets GetInsets(int typeMask) => new(0, 0, 0, 0);
+
+        public static class Type
+        {
+            public static int NavigationBars() => 2;
+
+            public static int Ime() => 8;
+
+            public static int SystemGestures() => 16;
+        }
+    }
+
+    public static class WindowCompat
+    {
+        public static void SetDecorFitsSystemWindows(Android.Views.Window window, bool decorFitsSystemWindows)
+        {
+        }
+
+        public static WindowInsetsControllerCompat GetInsetsController(Android.Views.Window window, AView view) => new();
+    }
+
+    public class WindowInsetsControllerCompat : Java.Lang.Object
+    {
+        public bool AppearanceLightStatusBars { get; set; }
+    }
+}
+
+namespace AndroidX.Core.Graphics
+{
+    public class Insets : Java.Lang.Object
+    {
+        internal Insets(int left, int top, int right, int bottom)
+        {
+            (Left, Top, Right, Bottom) = (left, top, right, bottom);
+        }
+
+        public int Left { get; }
+        public int Top { get; }
+        public int Right { get; }
+        public int Bottom { get; }
+    }
+}
