@@ -214,12 +214,6 @@ namespace Android.OS
             return true;
         }
 
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            Looper.Post(action, delayMillis);
-            return true;
-        }
-
         /// <summary>Where a callback goes when the caller gives no handler: the calling thread's looper, else the main one.</summary>
         internal static void PostOn(Handler? handler, Action action, long delayMillis = 0)
             => (handler?.Looper ?? Looper.MyLooper() ?? Looper.MainLooper).Post(action, delayMillis);
