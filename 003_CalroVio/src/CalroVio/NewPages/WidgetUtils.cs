@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Widgets.Core;
 
@@ -54,6 +55,33 @@ internal class WidgetUtils
         position = default;
         return false;
     }
+
+    /// <summary>
+    /// Finds the first widget of type T with this id, breadth first from root through InnerWidgets.
+    /// </summary>
+    public static T? FindById<T>(AWidget root, string id) where T : AWidget
+    {
+        var queue = new Queue<AWidget>();
+        queue.Enqueue(root);
+        while (queue.Count > 0)
+        {
+            var current = queue.Dequeue();
+            if (current.Id == id && current is T found)
+            {
+                return found;
+            }
+            foreach (var it in current.InnerWidgets)
+            {
+                queue.Enqueue(it);
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Calls handler on later changes only; callers hand over the current value themselves.
+    /// </summary>
+    public static IDisposable Subscribe<T>(BindableValue<T> value, Action<T> handler) => value.SubscribeToChanges(handler);
 
     private static Vector2 GetPosition(AWidget widget, AWidget topWidget, Dictionary<AWidget, AWidget> parents)
     {
