@@ -16,7 +16,6 @@ public class WidgetLayoutTests
     /// </summary>
     private class FixedFont : IFont
     {
-        public (float W, float H) MeasureText(string text, float size) => MeasureText2(text, size);
         public (float W, float H) MeasureText2(string text, float size) => (text.Length * size / 2, size);
     }
 

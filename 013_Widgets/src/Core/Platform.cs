@@ -8,11 +8,6 @@ namespace Widgets.Core
     public interface IFont
     {
         /// <summary>
-        /// Size of the text as a platform text view would lay it out.
-        /// </summary>
-        (float W, float H) MeasureText(string text, float size);
-
-        /// <summary>
         /// Size of the text as drawn with a paint; the height is the same for any text at a size,
         /// so it serves as the line height.
         /// </summary>
@@ -32,7 +27,6 @@ namespace Widgets.Core
     {
         IImage? FromStream(Stream stream);
         IFont LoadFont(Stream stream);
-        IFont LoadFontByName(string name);
         IFont GetDefaultFont();
     }
 

@@ -31,8 +31,6 @@ namespace Widgets.Core
             _items.AddRange(items);
         }
 
-        public int Count => _items.Count;
-
         public void Add(WidgetCollection items)
         {
             _items.AddRange(items);

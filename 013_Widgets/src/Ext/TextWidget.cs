@@ -176,7 +176,7 @@ namespace Widgets.Ext
             return line + "…";
         }
 
-        internal static float Align(TextAlignment alignment, float space, float size) => alignment switch
+        private static float Align(TextAlignment alignment, float space, float size) => alignment switch
         {
             TextAlignment.Center => (space - size) / 2,
             TextAlignment.Far => space - size,
