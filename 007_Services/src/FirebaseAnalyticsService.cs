@@ -47,7 +47,7 @@ public class FirebaseAnalyticsService : IAnalyticsService
         _firebaseAnalytics?.LogEvent(name, bundle);
     }
 
-    public void LogException(System.Exception e, bool isSoft)
+    public void LogException(System.Exception e, bool isFatal)
     {
         return;
     }

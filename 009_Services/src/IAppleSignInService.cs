@@ -3,6 +3,28 @@ namespace Services;
 using System.Threading.Tasks;
 using System;
 
+public interface IAppleSignInService
+{
+  bool IsAvailable { get; }
+  Task<AppleSignInCredentialState> GetCredentialStateAsync(string userId);
+
+  /// <summary>
+  /// Null when the user cancels or sign-in is not available.
+  /// </summary>
+  Task<AppleAccount?> SignInAsync();
+}
+
+/// <summary>
+/// What Apple says of a user's earlier sign-in.
+/// </summary>
+public enum AppleSignInCredentialState
+{
+  Revoked,
+  Authorized,
+  NotFound,
+  Transferred,
+}
+
 public class EmptyAppleSignInService : IAppleSignInService
 {
   /// <summary>

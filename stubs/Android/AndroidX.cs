@@ -1,4 +1,4 @@
-// Stand-in for AndroidX (AppCompat activity and alert dialog, Core view insets).
+// Stand-in for AndroidX (AppCompat activity and alert dialog, Core view insets and notifications).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -133,6 +133,84 @@ namespace AndroidX.AppCompat.App
             {
                 _dialog._buttons.Add((text ?? "", which, handler));
                 return this;
+            }
+        }
+    }
+}
+
+namespace AndroidX.Core.App
+{
+    public static class NotificationCompat
+    {
+        public class Builder : Java.Lang.Object
+        {
+            private readonly string _channelId;
+            private string? _title;
+            private string? _text;
+            private Android.App.PendingIntent? _contentIntent;
+
+            public Builder(Context context, string channelId)
+            {
+                _channelId = channelId;
+            }
+
+            public Builder SetContentTitle(string? title)
+            {
+                _title = title;
+                return this;
+            }
+
+            public Builder SetContentText(string? text)
+            {
+                _text = text;
+                return this;
+            }
+
+            public Builder SetSmallIcon(int icon) => this;
+
+            public Builder SetAutoCancel(bool autoCancel) => this;
+
+            public Builder SetContentIntent(Android.App.PendingIntent? intent)
+            {
+                _contentIntent = intent;
+                return this;
+            }
+
+            public Android.App.Notification Build() => new(_channelId, _title, _text, _contentIntent);
+        }
+    }
+
+    /// <summary>The notification shade: notifications are allowed, and each one posted is kept by its id.</summary>
+    public class NotificationManagerCompat : Java.Lang.Object
+    {
+        private static readonly Dictionary<int, Android.App.Notification> Shown = new();
+        private static readonly NotificationManagerCompat Instance = new();
+
+        /// <summary>The notifications on show, in the order they were first posted.</summary>
+        public static IReadOnlyList<Android.App.Notification> Posted
+        {
+            get
+            {
+                lock (Shown)
+                {
+                    return Shown.Values.ToArray();
+                }
+            }
+        }
+
+        public static NotificationManagerCompat From(Context context) => Instance;
+
+        public bool AreNotificationsEnabled() => true;
+
+        public void CreateNotificationChannel(Android.App.NotificationChannel channel)
+        {
+        }
+
+        public void Notify(int id, Android.App.Notification notification)
+        {
+            lock (Shown)
+            {
+                Shown[id] = notification;
             }
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the Android platform: Android.App (activities, application, services, dialogs, manifest attributes).
+// Stand-in for the Android platform: Android.App (activities, application, services, dialogs, notifications, manifest attributes).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -186,6 +186,57 @@ namespace Android.App
 
         /// <summary>A tap at a screen point while the dialog is on top.</summary>
         internal virtual void Tap(float x, float y, int width, int height) => CancelIfCancelable();
+    }
+
+    /// <summary>A notification as posted: its channel, texts and the intent a tap starts.</summary>
+    public class Notification : Java.Lang.Object
+    {
+        internal Notification(string channelId, string? title, string? text, PendingIntent? contentIntent)
+            : base($"{title}: {text}")
+        {
+            (ChannelId, Title, Text, ContentIntent) = (channelId, title, text, contentIntent);
+        }
+
+        public string ChannelId { get; }
+        public string? Title { get; }
+        public string? Text { get; }
+        public PendingIntent? ContentIntent { get; }
+    }
+
+    public class NotificationChannel : Java.Lang.Object
+    {
+        public NotificationChannel(string id, string? name, NotificationImportance importance)
+        {
+            Id = id;
+        }
+
+        public string Id { get; }
+    }
+
+    public enum NotificationImportance
+    {
+        Default = 3,
+        High = 4,
+    }
+
+    public class PendingIntent : Java.Lang.Object
+    {
+        private PendingIntent(Intent intent)
+        {
+            Intent = intent;
+        }
+
+        /// <summary>The intent the activity is started with when the pending intent is sent.</summary>
+        public Intent Intent { get; }
+
+        public static PendingIntent? GetActivity(Context? context, int requestCode, Intent? intent, PendingIntentFlags flags) => new(intent!);
+    }
+
+    [Flags]
+    public enum PendingIntentFlags
+    {
+        UpdateCurrent = 0x8000000,
+        Immutable = 0x4000000,
     }
 
     public enum Result

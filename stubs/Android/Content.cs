@@ -15,6 +15,7 @@ namespace Android.Content
     {
         public const string PrintService = "print";
         public const string CameraService = "camera";
+        public const string PowerService = "power";
 
         /// <summary>The phone's storage for this app: files, cache and preferences.</summary>
         internal static string DataDir = Environment.GetEnvironmentVariable("ANDROID_STANDIN_DATA")
@@ -36,6 +37,8 @@ namespace Android.Content
 
         public string? PackageName => "standin.app";
 
+        public ApplicationInfo? ApplicationInfo => ApplicationInfo.Instance;
+
         public Context? CreateConfigurationContext(Configuration overrideConfiguration)
             => new ContextWrapper(this) { OwnResources = new Resources(new Configuration(overrideConfiguration), Resources!.DisplayMetrics!) };
 
@@ -43,6 +46,7 @@ namespace Android.Content
         {
             CameraService => Hardware.Camera2.CameraManager.Instance,
             PrintService => Print.PrintManager.Instance,
+            PowerService => PowerManager.Instance,
             _ => null,
         };
 
@@ -83,6 +87,8 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
+        private readonly Dictionary<string, string?> _extras = new();
+
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
@@ -99,6 +105,14 @@ namespace Android.Content
         public Net.Uri? Data { get; set; }
 
         public string? DataString => Data?.ToString();
+
+        public Intent PutExtra(string? name, string? value)
+        {
+            _extras[name ?? ""] = value;
+            return this;
+        }
+
+        public string? GetStringExtra(string? name) => _extras.GetValueOrDefault(name ?? "");
 
         public override string ToString() => $"Intent {{ act={Action} dat={DataString} }}";
     }
@@ -283,11 +297,22 @@ namespace Android.Content.PM
         internal static readonly PackageManager Instance = new();
 
         public PackageInfo? GetPackageInfo(string packageName, PackageInfoFlags flags) => new() { VersionName = "1.0" };
+
+        /// <summary>The app's one launcher activity.</summary>
+        public Intent? GetLaunchIntentForPackage(string packageName) => new(Intent.ActionMain);
     }
 
     [Flags]
     public enum PackageInfoFlags
     {
+    }
+
+    public class ApplicationInfo : Java.Lang.Object
+    {
+        internal static readonly ApplicationInfo Instance = new();
+
+        /// <summary>The resource id of the app's launcher icon.</summary>
+        public int Icon => 0x7F080000;
     }
 
     public class PackageInfo : Java.Lang.Object

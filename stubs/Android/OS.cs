@@ -1,4 +1,4 @@
-// Stand-in for the Android platform: Android.OS (loopers, handlers, bundles, build info).
+// Stand-in for the Android platform: Android.OS (loopers, handlers, bundles, power, build info).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -237,6 +237,28 @@ namespace Android.OS
             Looper?.Quit();
             return Looper != null;
         }
+    }
+
+    /// <summary>The stand-in's screen never sleeps, so a wake lock has nothing to wake.</summary>
+    public class PowerManager : Java.Lang.Object
+    {
+        internal static readonly PowerManager Instance = new();
+
+        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string? tag) => new();
+
+        public class WakeLock : Java.Lang.Object
+        {
+            public void Acquire(long timeout)
+            {
+            }
+        }
+    }
+
+    [Flags]
+    public enum WakeLockFlags
+    {
+        ScreenBright = 0xA,
+        AcquireCausesWakeup = 0x10000000,
     }
 
     public class Bundle : Java.Lang.Object
