@@ -60,7 +60,7 @@ namespace BrowserView.Droid
         /// Pop-ups are appended as children, so the topmost (last) child is the one all navigation,
         /// print and state queries act on.
         /// </summary>
-        private WebView? ActiveWebView => ChildCount == 0 ? null : GetChildAt(ChildCount-1) as WebView;
+        protected WebView? ActiveWebView => ChildCount == 0 ? null : GetChildAt(ChildCount-1) as WebView;
         
         /// <summary>
         /// Returning false from this delegate blocks the navigation; when it is unset every

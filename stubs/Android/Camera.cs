@@ -34,6 +34,17 @@ namespace Android.Hardware.Camera2
             Handler.PostOn(handler, () => callback.OnOpened(device));
         }
 
+        internal static bool TorchOn
+        {
+            get
+            {
+                lock (Opened)
+                {
+                    return Opened.Any(device => device.Torch);
+                }
+            }
+        }
+
         internal static void Closed(CameraDevice device)
         {
             lock (Opened)
@@ -128,6 +139,9 @@ namespace Android.Hardware.Camera2
             Handler.PostOn(_handler, () => _callback.OnClosed(this));
         }
 
+        /// <summary>True while the repeating request keeps the flash on as a torch.</summary>
+        internal bool Torch => _repeating?.Request.Get(CaptureRequest.FlashMode) is Java.Lang.Integer mode && mode.IntValue() == (int)FlashMode.Torch;
+
         internal void Repeat(CaptureRequest request, Handler? handler)
         {
             _repeating = (request, handler);
@@ -200,13 +214,17 @@ namespace Android.Hardware.Camera2
     public class CaptureRequest : Java.Lang.Object
     {
         internal readonly Surface[] Targets;
+        private readonly Dictionary<Key, Java.Lang.Object?> _values;
 
-        private CaptureRequest(Surface[] targets)
+        private CaptureRequest(Surface[] targets, Dictionary<Key, Java.Lang.Object?> values)
         {
-            Targets = targets;
+            (Targets, _values) = (targets, values);
         }
 
         public static Key ControlMode { get; } = new("android.control.mode");
+        public static Key FlashMode { get; } = new("android.flash.mode");
+
+        public Java.Lang.Object? Get(Key key) => _values.GetValueOrDefault(key);
 
         public class Key : Java.Lang.Object
         {
@@ -228,7 +246,7 @@ namespace Android.Hardware.Camera2
 
             public void Set(Key key, Java.Lang.Object? value) => _values[key] = value;
 
-            public CaptureRequest Build() => new(_targets.ToArray());
+            public CaptureRequest Build() => new(_targets.ToArray(), new(_values));
         }
     }
 
@@ -240,6 +258,13 @@ namespace Android.Hardware.Camera2
     public enum ControlMode
     {
         Auto = 1,
+    }
+
+    public enum FlashMode
+    {
+        Off = 0,
+        Single = 1,
+        Torch = 2,
     }
 
     public enum CameraError

@@ -415,4 +415,15 @@ namespace Android.Text
         public int BeforeCount { get; }
         public int AfterCount { get; }
     }
+
+    [Flags]
+    public enum InputTypes
+    {
+        ClassText = 0x1,
+        ClassNumber = 0x2,
+        ClassPhone = 0x3,
+        TextVariationEmailAddress = 0x20,
+        TextVariationPassword = 0x80,
+        NumberFlagDecimal = 0x2000,
+    }
 }

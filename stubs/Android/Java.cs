@@ -47,9 +47,14 @@ namespace Java.Lang
 
     public class Integer : Object
     {
+        private readonly int _value;
+
         public Integer(int value) : base(value)
         {
+            _value = value;
         }
+
+        public int IntValue() => _value;
     }
 
     public class Class : Object

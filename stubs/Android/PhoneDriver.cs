@@ -79,6 +79,9 @@ namespace Android.Test
             }
         }
 
+        /// <summary>True while a running camera keeps its flash on as a torch.</summary>
+        public bool TorchOn => CameraManager.TorchOn;
+
         private static int ScreenWidth => Context.SystemResources.DisplayMetrics!.WidthPixels;
 
         private static int ScreenHeight => Context.SystemResources.DisplayMetrics!.HeightPixels;

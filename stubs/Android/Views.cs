@@ -282,13 +282,16 @@ namespace Android.Views
 
         public View? GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
 
-        public virtual void AddView(View? child)
+        public virtual void AddView(View? child) => AddView(child, -1);
+
+        /// <summary>At the index in the z-order, or last with -1.</summary>
+        public virtual void AddView(View? child, int index)
         {
             if (child!.Parent != null)
             {
                 throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             }
-            _children.Add(child);
+            _children.Insert(index < 0 ? _children.Count : index, child);
             child.Parent = this;
             if (IsAttached)
             {
@@ -585,6 +588,15 @@ namespace Android.Views
     {
         Fullscreen = 0x400,
         HardwareAccelerated = 0x1000000,
+    }
+
+    [Flags]
+    public enum GravityFlags
+    {
+        CenterHorizontal = 0x1,
+        Left = 0x3,
+        Right = 0x5,
+        CenterVertical = 0x10,
     }
 
     public enum LayerType

@@ -73,10 +73,12 @@ namespace Android.Widget
         }
     }
 
+    /// <summary>Draws its text, or its hint in grey while empty; a password is drawn as dots.</summary>
     public class TextView : View
     {
         private string? _text;
         private float _textSize;
+        private Color _textColor = new(0, 0, 0);
 
         public TextView(Context? context) : base(context)
         {
@@ -99,6 +101,14 @@ namespace Android.Widget
 
         public event EventHandler<TextChangedEventArgs>? TextChanged;
 
+        public string? Hint { get; set; }
+
+        public GravityFlags Gravity { get; set; }
+
+        public InputTypes InputType { get; set; } = InputTypes.ClassText;
+
+        public void SetTextColor(Color color) => _textColor = color;
+
         public void SetTextSize(ComplexUnitType unit, float size) => _textSize = size;
 
         public void SetTypeface(Typeface? tf, TypefaceStyle style)
@@ -111,9 +121,11 @@ namespace Android.Widget
 
         protected override void OnDraw(Canvas canvas)
         {
-            if (!string.IsNullOrEmpty(_text))
+            var (text, color) = string.IsNullOrEmpty(_text) ? (Hint, new Color(128, 128, 128)) : (_text, _textColor);
+            if (!string.IsNullOrEmpty(text))
             {
-                canvas.DrawText(_text, PaddingLeft, PaddingTop + _textSize, new Paint { TextSize = _textSize });
+                var password = text == _text && InputType.HasFlag(InputTypes.TextVariationPassword);
+                canvas.DrawText(password ? new string('•', text.Length) : text, PaddingLeft, PaddingTop + _textSize, new Paint { TextSize = _textSize, Color = color });
             }
         }
     }
@@ -123,6 +135,18 @@ namespace Android.Widget
     {
         public EditText(Context? context) : base(context)
         {
+        }
+
+        public int SelectionStart { get; private set; }
+        public int SelectionEnd { get; private set; }
+
+        public void SetSelection(int start, int stop)
+        {
+            if (start > (Text?.Length ?? 0) || stop > (Text?.Length ?? 0))
+            {
+                throw new IndexOutOfRangeException($"setSpan ({start} ... {stop}) ends beyond length {Text?.Length ?? 0}");
+            }
+            (SelectionStart, SelectionEnd) = (start, stop);
         }
 
         public override bool OnTouchEvent(MotionEvent e)

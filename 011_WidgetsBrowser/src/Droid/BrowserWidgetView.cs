@@ -27,7 +27,7 @@ namespace Widgets.Browser.Droid
         }
 
         public BrowserWidgetView(ViewFactory factory)
-            : base(factory.Activity)
+            : base(factory.Context, () => factory.Activity)
         {
             _factory = factory;
             // Starts at zero size; the real size is expected to come from the widget's layout

@@ -96,10 +96,10 @@ namespace Widgets.Camera2.Droid
             // A mode with no case leaves the current scan mode unchanged.
             switch (mode)
             {
-                case CameraScannerWidgetMode.None: SetScanMode(Camera2View.Droid.Camera2ViewMode.ScanNone); break;
-                case CameraScannerWidgetMode.Barcodes: SetScanMode(Camera2View.Droid.Camera2ViewMode.ScanBarcodes); break;
-                case CameraScannerWidgetMode.Text: SetScanMode(Camera2View.Droid.Camera2ViewMode.ScanText); break;
-                case CameraScannerWidgetMode.All: SetScanMode(Camera2View.Droid.Camera2ViewMode.ScanAll); break;
+                case CameraScannerWidgetMode.None: SetScanMode(Camera2View.Droid.Camera2ViewMode.None); break;
+                case CameraScannerWidgetMode.Barcodes: SetScanMode(Camera2View.Droid.Camera2ViewMode.BarcodeOnly); break;
+                case CameraScannerWidgetMode.Text: SetScanMode(Camera2View.Droid.Camera2ViewMode.TextOnly); break;
+                case CameraScannerWidgetMode.All: SetScanMode(Camera2View.Droid.Camera2ViewMode.BarcodeAndText); break;
             }
         }
 

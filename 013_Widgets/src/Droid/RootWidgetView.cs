@@ -47,6 +47,7 @@ namespace Widgets.Droid
 
             widget.ContentValue.Changed += OnWidgetContentChanged;
             _disposables.Add(() => widget.ContentValue.Changed -= OnWidgetContentChanged);
+            OnWidgetContentChanged();
         }
 
         private void OnWidgetContentChanged()
