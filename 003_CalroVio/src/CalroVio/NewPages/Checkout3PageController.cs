@@ -122,7 +122,7 @@ internal class Checkout3PageController : DefaultPageControllerBase
         });
         using var offer = _cartFullDetailsController.ObserveTotalOfferWithBonus().Subscribe(it =>
         {
-            _page.OfferPrice = it.offerPrice.ToUsdStringWithCode();
+            _page.OfferPrice = it.totalOffer.ToUsdStringWithCode();
         });
 
         using var bonus = _cartFullDetailsController.ObserveBonusInfo().Subscribe(it =>
@@ -255,7 +255,7 @@ internal class Checkout3PageController : DefaultPageControllerBase
                 // The subscribe-then-dispose pattern reads the current summary once. This works
                 // only if the observable replays a value on subscribe.
                 _cartFullDetailsController.ObserveSummaryDetails()
-                    .Subscribe(it => _eventTracker.TrackPriceInCheckout(it.summary.TotalPrice)).Dispose();
+                    .Subscribe(it => _eventTracker.TrackPriceInCheckout(it.details.TotalPrice)).Dispose();
                 _eventTracker.TrackPriceValue(_cartFullDetailsController.TotalOfferWithBonus);
                 // Post-success cleanup: coupon, cart, affiliate data, freeze and book cache are
                 // all reset, so the next sale starts fresh.

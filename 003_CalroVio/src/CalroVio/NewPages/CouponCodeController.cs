@@ -199,7 +199,7 @@ internal class CouponCodeController
                 completion?.TrySetResult(result);
             }
 
-            return new CompositeDisposable()
+            return new System.Reactive.Disposables.CompositeDisposable()
             {
                 _couponSourceInfo.Subscribe(it =>
                 {

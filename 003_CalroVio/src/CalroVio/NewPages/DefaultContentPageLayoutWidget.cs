@@ -14,7 +14,7 @@ internal class DefaultContentPageLayoutWidget : VerticalGridWidget
     public float TopMenuHeight => 44;
     public float BottomMenuHeight => 49;
     
-    public DefaultContentPageLayoutWidget(IPlatformInfo platformInfo, TopMenuBaseWidget? topMenu, AWidget content, BottomMenuWidget? bottomMenu)
+    public DefaultContentPageLayoutWidget(IPlatformInfo platformInfo, TopMenuBaseWidget? topMenu, AWidget content, BottomMenuWidget? bottomMenu = null)
     {
         if (topMenu != null)
         {

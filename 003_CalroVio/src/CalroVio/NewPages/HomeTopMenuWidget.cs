@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
 using Misalio.Core;
-using CalroVio.NewPages.Cart;
+using Utils;
 using Widgets.Core;
 using Widgets.Ext;
 

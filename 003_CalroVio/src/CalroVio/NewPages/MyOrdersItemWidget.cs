@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Misalio;
-using Misalio.OrderListResponse.Result;
+using static Misalio.OrderListResponse.Result;
 using Utils;
 using Widgets.Core;
 using Widgets.Ext;
-using static CalroVio.ImageRepository;
+using static CalroVio.NewPages.ImageRepository;
 
 namespace CalroVio.NewPages;
 

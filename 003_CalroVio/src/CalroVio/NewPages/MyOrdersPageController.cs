@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Misalio;
-using Misalio.OrderListResponse.Result;
+using static Misalio.OrderListResponse.Result;
 using Misalio.Storyboards.MainStoryboardTemplate2;
 using Utils;
 using Widgets.Core;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Misalio;
-using Misalio.OrderListResponse.Result;
+using static Misalio.OrderListResponse.Result;
 using Services;
 using Widgets.Core;
 using Widgets.Ext;
@@ -21,7 +21,7 @@ internal class MyOrdersPageWidget : DefaultPageWidgetBase
     public readonly BindableValue<OrderStatus> FilterStatus = new((OrderStatus)null);
     public IReadOnlyList<OrderStatus> Statuses = Array.Empty<OrderStatus>();
 
-    private readonly PopupChooseOneWidget _statusesPopup;
+    private readonly PopupChooseOneWithScrollWidget _statusesPopup;
     private readonly VerticalStackWidget _items;
     private readonly ImageRepository _imageRepository;
 
@@ -68,7 +68,7 @@ internal class MyOrdersPageWidget : DefaultPageWidgetBase
                 BackArrowAction = () => Listener?.OnClose()
             };
 
-            _statusesPopup = new PopupChooseOneWidget(imageRepository)
+            _statusesPopup = new PopupChooseOneWithScrollWidget(imageRepository)
             {
                 Header = "Statuses",
                 Visible = false

@@ -30,6 +30,20 @@ internal class PopupChooseOneWithScrollWidget : PopupWidget3Base
         return stack;
     }
 
+    public PopupChooseOneWithScrollWidget(ImageRepository imageRepository) : base(CreateFG(out var stack))
+    {
+        _headerText = new TextWidget { Font = imageRepository.OpenSans600, FontSize = 17, TextColor = ImageRepository.ColorBlackText80, HorizontalTextAlignment = TextAlignment.Begin };
+        var close = new ButtonWidget { Text = "Close", TextColor = ImageRepository.ColorBlueMain, FontSize = 16, Constraints = { Width = 60 }, ClickAction = OnClose };
+        _headerHost = new HorizontalGridWidget { Constraints = { Height = 47, Left = 5 }, Widgets = (_headerText, close) };
+        _verticalStack = new VerticalStackWidget();
+        _scroll = new ScrollWidget { Content = _verticalStack };
+        _texts = new();
+        stack.Padding = 10;
+        stack.Constraints.LeftRight = 20;
+        stack.Widgets = (_headerHost, _scroll);
+        _verticalStack.SizeValue.Subscribe(UpdateScrollHeight);
+    }
+
     private void OnClose()
     {
         Visible = false;

@@ -1,5 +1,5 @@
 using Misalio;
-using CalroVio.Props;
+using Services;
 using Utils;
 using Widgets.Core;
 using Widgets.Ext;

@@ -1,0 +1,52 @@
+using System;
+using System.Net.NetworkInformation;
+using Utils;
+
+namespace CalroVio.NewPages;
+
+/// <summary>
+/// What every page controller shares: its page, the back key, the loading overlay and the
+/// no-internet panel.
+/// </summary>
+public abstract class DefaultPageControllerBase : IPageController
+{
+    /// <summary>
+    /// Open LoadingUsing scopes; the overlay stays up until the last one is disposed.
+    /// </summary>
+    private int _loadingCount;
+
+    public abstract DefaultPageWidgetBase Page { get; }
+
+    PageWidgetBase IPageController.Page => Page;
+
+    /// <summary>
+    /// A page that does not handle the back key lets the system act on it.
+    /// </summary>
+    public virtual bool HardwareClose() => false;
+
+    /// <summary>
+    /// Shows the loading overlay until the result is disposed. Scopes nest: a load run inside
+    /// another one does not clear the overlay that the outer one still needs.
+    /// </summary>
+    protected IDisposable LoadingUsing()
+    {
+        _loadingCount++;
+        Page.Loading = true;
+        return Actions.Using(() => Page.Loading = --_loadingCount > 0);
+    }
+
+    /// <summary>
+    /// Runs the action only while the device has a network; otherwise shows the no-internet panel.
+    /// </summary>
+    protected void WithCheckInternet(Action action)
+    {
+        if (NetworkInterface.GetIsNetworkAvailable())
+        {
+            action();
+        }
+        else
+        {
+            Page.NoInternet = true;
+        }
+    }
+}
