@@ -1,5 +1,6 @@
 using System;
 using System.Net.NetworkInformation;
+using Misalio;
 using Utils;
 
 namespace CalroVio.NewPages;
@@ -36,11 +37,12 @@ public abstract class DefaultPageControllerBase : IPageController
     }
 
     /// <summary>
-    /// Runs the action only while the device has a network; otherwise shows the no-internet panel.
+    /// Runs the action only while the service can be reached: the device has a network, or the
+    /// service runs on the device itself. Otherwise it shows the no-internet panel.
     /// </summary>
     protected void WithCheckInternet(Action action)
     {
-        if (NetworkInterface.GetIsNetworkAvailable())
+        if (NetworkInterface.GetIsNetworkAvailable() || new Uri(MisalioApi.BaseUrl).IsLoopback)
         {
             action();
         }
