@@ -14,7 +14,6 @@ using Services;
 
 using Widgets.Core;
 using Widgets.Droid;
-using Widgets.UI;
 
 namespace RenraRa.Droid
 {

@@ -57,7 +57,7 @@ namespace RenraRa.Droid
                 );
 
             var platformInfo = new PlatformInfo(lifecycleService, false);
-            var platformInfo2 = new RenraRa.PlatformInfo2(platformInfo);
+            var platformInfo2 = new PlatformInfo2(platformInfo);
             WidgetUtils.Subscribe(Host.SafeAreaValue, area =>
             {
                 platformInfo2.SetSafeArea(area);

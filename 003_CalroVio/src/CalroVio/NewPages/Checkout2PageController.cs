@@ -4,7 +4,7 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Misalio;
 using Misalio.Storyboards;
-using Misalio.Storyboards.MainStoryboardTemplate2;
+using static Misalio.Storyboards.MainStoryboardTemplate2;
 using Utils;
 using Widgets.Core;
 using Widgets.Ext;

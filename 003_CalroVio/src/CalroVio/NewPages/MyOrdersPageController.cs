@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Misalio;
 using static Misalio.OrderListResponse.Result;
-using Misalio.Storyboards.MainStoryboardTemplate2;
+using static Misalio.Storyboards.MainStoryboardTemplate2;
 using Utils;
 using Widgets.Core;
 

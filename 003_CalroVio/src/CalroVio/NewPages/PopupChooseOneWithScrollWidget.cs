@@ -42,6 +42,8 @@ internal class PopupChooseOneWithScrollWidget : PopupWidget3Base
         stack.Constraints.LeftRight = 20;
         stack.Widgets = (_headerHost, _scroll);
         _verticalStack.SizeValue.Subscribe(UpdateScrollHeight);
+        // Hidden until its dropdown opens it.
+        Visible = false;
     }
 
     private void OnClose()
