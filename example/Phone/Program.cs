@@ -5,7 +5,7 @@ using Android.Views;
 using RenraRa.Droid;
 
 const string Marker = "--- end of screen ---";
-const string Commands = "tap TEXT | tap X Y | swipe X1 Y1 X2 Y2 | type TEXT | back | camera FILE | link URL | push KEY=VALUE ... | web URL | quit";
+const string Commands = "tap TEXT | tap X Y | swipe X1 Y1 X2 Y2 | type TEXT | back | camera [FILE] | link URL | push KEY=VALUE ... | web URL | quit";
 
 // The screen goes to standard output; what the app writes to the console is the device log, so
 // it goes to standard error with the app's logger.
@@ -26,7 +26,7 @@ while (Console.ReadLine()?.Trim() is { } line && line != "quit")
         ("swipe", [var x1, var y1, var x2, var y2]) => () => phone.Swipe(x1, y1, x2, y2),
         ("type", _) => () => phone.EnterText(rest),
         ("back", _) => () => phone.SendKey(Keycode.Back),
-        ("camera", _) => () => phone.PointCamera(rest),
+        ("camera", _) => () => phone.PointCamera(rest.Length > 0 ? rest : null),
         ("link", _) => () => phone.OpenLink(rest),
         ("push", _) => () => phone.Push(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(it => it.Split('=', 2))
             .ToDictionary(it => it[0], it => it.ElementAtOrDefault(1) ?? "")),
@@ -40,10 +40,11 @@ while (Console.ReadLine()?.Trim() is { } line && line != "quit")
 }
 return 0;
 
-float[] Numbers(string text) => text.Split(' ').Select(it => float.TryParse(it, out var n) ? n : float.NaN).Where(float.IsFinite).ToArray();
+// The numbers of the text, when it is numbers only.
+float[] Numbers(string text) => text.Split(' ') is var words && words.All(it => float.TryParse(it, out _)) ? words.Select(float.Parse).ToArray() : [];
 
-// Runs the action, then prints the screen it leaves: the drawn texts with their centres, open
-// dialogs included, and the intents started since. False once the app has crashed.
+// Runs the action, then prints the screen it leaves: the drawn texts and pictures with their
+// centres, open dialogs included, and the intents started since. False once the app has crashed.
 bool Act(Action action)
 {
     try
@@ -61,7 +62,7 @@ bool Act(Action action)
     {
         screen.WriteLine("! " + e.Message.Split('\n')[0]);
     }
-    foreach (var text in phone.Screen().Where(it => it.Kind == "text" && !string.IsNullOrWhiteSpace(it.Text)))
+    foreach (var text in phone.Screen().Where(it => it.Kind is "text" or "bitmap" && !string.IsNullOrWhiteSpace(it.Text)))
         screen.WriteLine($"{(int)text.CenterX},{(int)text.CenterY} {text.Text}");
     foreach (var intent in phone.StartedIntents.Skip(intentsShown))
         screen.WriteLine($"intent {intent.Action} {intent.DataString}");

@@ -27,7 +27,7 @@ internal class HomePageController : DefaultPageControllerBase
 
     /// <summary>
     /// The camera reports a barcode in every frame while it is in view, so a book is looked up
-    /// once until the camera sees something else.
+    /// once until the camera sees something else or the page is shown again.
     /// </summary>
     private string? _lastBarcode;
 
@@ -43,6 +43,7 @@ internal class HomePageController : DefaultPageControllerBase
     internal async Task RunAsync(HomeState state)
     {
         _state = state;
+        _lastBarcode = null;
         await state.GetResult();
     }
 
