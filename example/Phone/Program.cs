@@ -2,7 +2,9 @@
 // then reads the user's actions from standard input, one a line, and after each prints the screen.
 using Android.Test;
 using Android.Views;
+using AndroidX.Core.App;
 using RenraRa.Droid;
+using System.Text.RegularExpressions;
 
 const string Marker = "--- end of screen ---";
 const string Commands = "tap TEXT | tap X Y | swipe X1 Y1 X2 Y2 | type TEXT | back | camera [FILE] | link URL | push KEY=VALUE ... | web URL | quit";
@@ -13,7 +15,7 @@ var screen = Console.Out;
 Console.SetOut(Console.Error);
 
 var phone = new PhoneDriver();
-var intentsShown = 0;
+var (intentsShown, notificationsShown) = (0, 0);
 if (!Act(() => phone.Start<MainActivity>()))
     return 1;
 while (Console.ReadLine()?.Trim() is { } line && line != "quit")
@@ -28,8 +30,9 @@ while (Console.ReadLine()?.Trim() is { } line && line != "quit")
         ("back", _) => () => phone.SendKey(Keycode.Back),
         ("camera", _) => () => phone.PointCamera(rest.Length > 0 ? rest : null),
         ("link", _) => () => phone.OpenLink(rest),
-        ("push", _) => () => phone.Push(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(it => it.Split('=', 2))
-            .ToDictionary(it => it[0], it => it.ElementAtOrDefault(1) ?? "")),
+        // A value runs to the next " KEY=", so it may hold spaces.
+        ("push", _) => () => phone.Push(Regex.Matches(rest, @"(?:^|\s)(\S+?)=(.*?)(?=\s+\S+?=|\s*$)")
+            .ToDictionary(it => it.Groups[1].Value, it => it.Groups[2].Value)),
         ("web", _) => () => phone.TapLink(rest),
         // An empty line only looks at the screen again, as after a wait.
         ("", _) => () => { },
@@ -44,7 +47,8 @@ return 0;
 float[] Numbers(string text) => text.Split(' ') is var words && words.All(it => float.TryParse(it, out _)) ? words.Select(float.Parse).ToArray() : [];
 
 // Runs the action, then prints the screen it leaves: the drawn texts and pictures with their
-// centres, open dialogs included, and the intents started since. False once the app has crashed.
+// centres, open dialogs included, the intents started and notifications posted since, and the
+// torch while it is on. False once the app has crashed.
 bool Act(Action action)
 {
     try
@@ -67,6 +71,11 @@ bool Act(Action action)
     foreach (var intent in phone.StartedIntents.Skip(intentsShown))
         screen.WriteLine($"intent {intent.Action} {intent.DataString}");
     intentsShown = phone.StartedIntents.Count;
+    foreach (var notification in NotificationManagerCompat.Posted.Skip(notificationsShown))
+        screen.WriteLine($"notification {notification.Title}: {notification.Text}");
+    notificationsShown = NotificationManagerCompat.Posted.Count;
+    if (phone.TorchOn)
+        screen.WriteLine("(the torch is on)");
     if (phone.Finished)
         screen.WriteLine("(the app has closed)");
     screen.WriteLine(Marker);

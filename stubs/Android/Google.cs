@@ -105,6 +105,8 @@ namespace Firebase.Analytics
             {
                 Logged.Add((name, parameters));
             }
+            // As Firebase does in its debug mode, the event shows in the device log.
+            Console.WriteLine($"I/FA: Logging event: {name} {parameters}");
         }
     }
 }
@@ -178,6 +180,8 @@ namespace Xamarin.Google.Android.Play.Core.Review.Testing
         public Tasks.Task LaunchReviewFlow(global::Android.App.Activity activity, ReviewInfo reviewInfo)
         {
             System.Threading.Interlocked.Increment(ref _launched);
+            // The flow shows no sheet here; the device log tells that it ran.
+            Console.WriteLine("I/PlayCore: review flow launched");
             return new(null);
         }
 

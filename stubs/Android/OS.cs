@@ -1,6 +1,7 @@
 // Stand-in for the Android platform: Android.OS (loopers, handlers, bundles, power, build info).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 
 namespace Android.OS
@@ -268,6 +269,8 @@ namespace Android.OS
         public void PutString(string? key, string? value) => _values[key ?? ""] = value;
 
         public string? GetString(string? key) => _values.GetValueOrDefault(key ?? "");
+
+        public override string ToString() => "Bundle[{" + string.Join(", ", _values.Select(it => $"{it.Key}={it.Value}")) + "}]";
     }
 
     public class Message : Java.Lang.Object

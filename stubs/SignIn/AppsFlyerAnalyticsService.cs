@@ -1,6 +1,7 @@
 // Stand-in for the AppsFlyer attribution SDK wrapper: attribution is not rebuilt here, events are only recorded.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Services
 {
@@ -35,6 +36,8 @@ namespace Services
             {
                 Logged.Add((eventName, eventParams));
             }
+            // As AppsFlyer does in its debug mode, the event shows in the device log.
+            Console.WriteLine($"I/AppsFlyer: event {eventName} {{{string.Join(", ", eventParams?.Select(it => $"{it.Key}={it.Value}") ?? [])}}}");
         }
 
         /// <summary>

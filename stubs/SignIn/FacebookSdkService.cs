@@ -15,7 +15,11 @@ namespace Services
         /// <summary>
         /// Null when the user cancels, as Apple sign-in answers.
         /// </summary>
-        public Task<FacebookUserProfile> Login() => Task.FromResult<FacebookUserProfile>(null);
+        public Task<FacebookUserProfile> Login()
+        {
+            System.Console.WriteLine("I/Facebook: no Facebook app or account on this phone: cancelled");
+            return Task.FromResult<FacebookUserProfile>(null);
+        }
 
         public Task Logout() => Task.CompletedTask;
 

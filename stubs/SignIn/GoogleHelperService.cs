@@ -15,6 +15,10 @@ namespace Services
         /// <summary>
         /// The signed-in user's profile, or null when the user cancels.
         /// </summary>
-        public Task<GoogleUserProfile> SignInAsync() => Task.FromResult<GoogleUserProfile>(null);
+        public Task<GoogleUserProfile> SignInAsync()
+        {
+            System.Console.WriteLine("I/GoogleSignIn: no Google account on this phone: cancelled");
+            return Task.FromResult<GoogleUserProfile>(null);
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace RenraRa.Tests;
 /// </summary>
 public class PageFlowTests
 {
-    private const string Email = "ann@example.com";
+    internal const string Email = "ann@example.com";
 
     [Fact]
     public async Task ScanAddsTheBookToTheCart()
@@ -74,6 +74,8 @@ public class PageFlowTests
         phone.Do("type wrong-1");
         Assert.Contains("Wrong email or password", phone.Do("tap Sign In"));
         phone.Do("tap OK");
+        // The recovery page opens in the browser, on the site the app uses.
+        Assert.Contains("/password/recovery", phone.Do("tap Forgot password?"));
         phone.Do("tap •••••••");
         phone.Do("type " + Password);
         Assert.Contains("Step 1. Personal details", phone.Do("tap Sign In"));
@@ -114,8 +116,9 @@ public class PageFlowTests
     {
         await using var phone = await StartAsync();
         var (userId, token) = await phone.AccountAsync(Email);
-        // Ten orders before the app's own: one more than a page of the list holds.
-        foreach (var (isbn, copies) in new[] { ("9780321573513", 1), ("9780321573513", 1), ("9780321573513", 1), ("9781593275846", 1), ("9781593275846", 1), ("9781593275846", 1), ("9780062457714", 2), ("9781915454287", 5), ("9780134685991", 1), ("9780134685991", 1) })
+        // Ten orders before the app's own: one more than a page of the list holds. The one for
+        // more copies than are wanted waits on hold.
+        foreach (var (isbn, copies) in new[] { ("9780321573513", 1), ("9780321573513", 1), ("9780321573513", 2), ("9781593275846", 1), ("9781593275846", 1), ("9781593275846", 1), ("9780062457714", 2), ("9781915454287", 5), ("9780134685991", 1), ("9780134685991", 1) })
         {
             await Sell(phone, userId, token, isbn, copies);
         }
@@ -123,7 +126,8 @@ public class PageFlowTests
 
         Assert.Contains("500011", phone.Do("tap My orders"));
         phone.Do("tap All statuses");
-        Assert.DoesNotContain("Order#", phone.Do("tap On hold"));
+        Assert.Contains("500003", phone.Do("tap On hold"));
+        Assert.DoesNotContain("500003", phone.Do("tap Recalculate"));
         phone.Do("tap On hold");
         Assert.Contains("500011", phone.Do("tap All statuses"));
 
@@ -172,13 +176,13 @@ public class PageFlowTests
         Assert.Contains("(the app has closed)", phone.Do("back"));
     }
 
-    private static void ScanAndOpenCart(PhoneProcess phone)
+    internal static void ScanAndOpenCart(PhoneProcess phone)
     {
         phone.Do("camera " + Barcode);
         Assert.Contains("Effective Patterns", phone.Do("tap 1"));
     }
 
-    private static void SignIn(PhoneProcess phone, string email, string password)
+    internal static void SignIn(PhoneProcess phone, string email, string password)
     {
         phone.Do("tap Enter your email");
         phone.Do("type " + email);
@@ -189,9 +193,24 @@ public class PageFlowTests
 
     /// <summary>
     /// From the start page to the thank-you page, for an account with its address: steps 1 and
-    /// 2 show what the account holds, step 3 pays by check.
+    /// 2 show what the account holds, step 3 pays by check once the policy is agreed to.
     /// </summary>
-    private static void Checkout(PhoneProcess phone)
+    internal static void Checkout(PhoneProcess phone)
+    {
+        ToStep3(phone);
+        phone.Do("tap Check");
+        phone.Do("swipe 360 1100 360 300");
+        // The policy opens in the browser and the order details in the app; both come back here.
+        Assert.Contains("/terms", phone.Do("tap Book Selling Policy"));
+        Assert.Contains("Books:", phone.Do("tap Show more"));
+        Assert.Contains("Step 3. Checkout", phone.Do("back"));
+        phone.Do("swipe 360 1100 360 300");
+        Assert.DoesNotContain("Thank you", phone.Do("tap Sell books"));
+        phone.Do("tap I agree");
+        Assert.Contains("Thank you for selling your", phone.Do("tap Sell books"));
+    }
+
+    internal static void ToStep3(PhoneProcess phone)
     {
         ScanAndOpenCart(phone);
         phone.Do("tap Checkout");
@@ -200,17 +219,8 @@ public class PageFlowTests
         Assert.Contains("Springfield", phone.Do("tap Next"));
         phone.Do("swipe 360 1100 360 300");
         Assert.Contains("Step 3. Checkout", phone.Do("tap Next"));
-        phone.Do("tap Check");
-        phone.Do("swipe 360 1100 360 300");
-        // The policy opens in the browser and the order details in the app; both come back here.
-        Assert.Contains("/terms", phone.Do("tap Book Selling Policy"));
-        Assert.Contains("Books:", phone.Do("tap Show more"));
-        Assert.Contains("Step 3. Checkout", phone.Do("back"));
-        phone.Do("swipe 360 1100 360 300");
-        phone.Do("tap I agree");
-        Assert.Contains("Thank you for selling your", phone.Do("tap Sell books"));
     }
 
-    private static Task Sell(PhoneProcess phone, string userId, string token, string isbn, int copies) =>
+    internal static Task Sell(PhoneProcess phone, string userId, string token, string isbn, int copies) =>
         phone.Api("/api/orders/submit", new { userId, token, payType = "check", products = new[] { new { isbn13 = isbn, condition = "very_good", qty = copies } } });
 }

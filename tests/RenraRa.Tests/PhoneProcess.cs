@@ -52,6 +52,27 @@ public sealed class PhoneProcess : IAsyncDisposable
     /// </summary>
     public string Screen { get; private set; }
 
+    /// <summary>
+    /// The device log so far: what the app and the stand-ins write to the console.
+    /// </summary>
+    public string Log
+    {
+        get
+        {
+            lock (_log) return _log.ToString();
+        }
+    }
+
+    /// <summary>
+    /// The app's preferences file of that name, as the stand-in keeps it.
+    /// </summary>
+    public string Prefs(string name) => File.ReadAllText(Path.Combine(_data, "shared_prefs", name + ".json"));
+
+    /// <summary>
+    /// A page of the local server's site, as a browser gets it.
+    /// </summary>
+    public Task<string> PageAsync(string pathAndQuery) => Http.GetStringAsync(BaseUrl + pathAndQuery);
+
     public static async Task<PhoneProcess> StartAsync()
     {
         var server = MisalioServer.Program.Build(["--urls", "http://127.0.0.1:0"]);
@@ -87,13 +108,18 @@ public sealed class PhoneProcess : IAsyncDisposable
     }
 
     /// <summary>
-    /// A registered account with its address (in the USA), signed in on the server only.
+    /// A registered account, with its name, phone and address (in the USA) unless told not,
+    /// signed in on the server only.
     /// </summary>
-    public async Task<(string userId, string token)> AccountAsync(string email)
+    public async Task<(string userId, string token)> AccountAsync(string email, bool details = true)
     {
         await Api("/api/register", new { email, password = Password, marketRef = "" });
         var login = await Api("/api/login", new { email, password = Password });
         var (userId, token) = (login.GetProperty("userId").GetString(), login.GetProperty("token").GetString());
+        if (!details)
+        {
+            return (userId, token);
+        }
         await Api("/api/user/update", new
         {
             userId, token, email, firstName = "Ann", lastName = "Lee", country = "USA", address1 = "100 Main St",
