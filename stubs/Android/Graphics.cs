@@ -144,12 +144,14 @@ namespace Android.Graphics
             var (left, top, right, bottom) = (r.Left + _x, r.Top + _y, r.Right + _x, r.Bottom + _y);
             if (right >= _clip.Left && left <= _clip.Right && bottom >= _clip.Top && top <= _clip.Bottom)
             {
-                Drawings.Add(new Drawing(kind, text, left, top, right, bottom, paint?.TextSize ?? 0, paint?.Color ?? default));
+                // Only the part in view is kept, so the centre of a half-hidden text is one a finger can tap.
+                Drawings.Add(new Drawing(kind, text, Math.Max(left, _clip.Left), Math.Max(top, _clip.Top), Math.Min(right, _clip.Right),
+                    Math.Min(bottom, _clip.Bottom), paint?.TextSize ?? 0, paint?.Color ?? default));
             }
         }
 
         /// <summary>
-        /// One thing drawn, in screen pixels. Kind is "text" (Text is the string, TextSize its size),
+        /// One thing drawn, in screen pixels, as far as it is in view. Kind is "text" (Text is the string, TextSize its size),
         /// "bitmap" (Text names the picture's size), "rect" or "path".
         /// </summary>
         public sealed record Drawing(string Kind, string? Text, float Left, float Top, float Right, float Bottom, float TextSize, Color Color)
