@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Android.Graphics;
 using Android.Media;
 using Android.OS;
@@ -311,7 +312,10 @@ namespace Android.Media
         public void SetOnImageAvailableListener(IOnImageAvailableListener? listener, Handler? handler)
             => (_listener, _handler) = (listener, handler);
 
-        /// <summary>The newest frame (older ones are dropped), or null; throws once maxImages are held unclosed.</summary>
+        /// <summary>
+        /// The newest frame (older ones are dropped), or null; throws once maxImages are held unclosed.
+        /// Until it is closed the app is still working on it, so the phone is not idle.
+        /// </summary>
         public Image? AcquireLatestImage()
         {
             lock (_ready)
@@ -325,6 +329,7 @@ namespace Android.Media
                     throw new InvalidOperationException($"maxImages ({_maxImages}) has already been acquired, call #close before acquiring more.");
                 }
                 _acquired++;
+                Interlocked.Increment(ref Looper.Busy);
                 while (_ready.Count > 1)
                 {
                     _ready.Dequeue();
@@ -351,6 +356,7 @@ namespace Android.Media
             {
                 _acquired--;
             }
+            Interlocked.Decrement(ref Looper.Busy);
         }
 
         public interface IOnImageAvailableListener

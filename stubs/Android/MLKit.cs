@@ -104,30 +104,22 @@ namespace Xamarin.Google.MLKit.Vision.BarCode
             public global::Android.Gms.Tasks.Task Process(InputImage image)
             {
                 var found = new Java.Util.ArrayList();
-                Interlocked.Increment(ref global::Android.OS.Looper.Busy);
-                try
+                var reader = new MultiFormatReader();
+                var hints = new Dictionary<DecodeHintType, object> { [DecodeHintType.TRY_HARDER] = true };
+                if (formats.Contains(MLBarcode.FormatEan13))
                 {
-                    var reader = new MultiFormatReader();
-                    var hints = new Dictionary<DecodeHintType, object> { [DecodeHintType.TRY_HARDER] = true };
-                    if (formats.Contains(MLBarcode.FormatEan13))
-                    {
-                        hints[DecodeHintType.POSSIBLE_FORMATS] = new List<BarcodeFormat> { BarcodeFormat.EAN_13 };
-                    }
-                    var source = new PlanarYUVLuminanceSource(image.Luma, image.Width, image.Height, 0, 0, image.Width, image.Height, false);
-                    if (reader.decode(new BinaryBitmap(new HybridBinarizer(source)), hints) is { } result)
-                    {
-                        // A 1D reader gives the two ends of the row it read; the corners are a box around them.
-                        var (left, right) = (result.ResultPoints.Min(p => p.X), result.ResultPoints.Max(p => p.X));
-                        var y = result.ResultPoints.Average(p => p.Y);
-                        var half = (right - left) / 4;
-                        found.Add(new MLBarcode(result.Text, [
-                            new((int)left, (int)(y - half)), new((int)right, (int)(y - half)),
-                            new((int)right, (int)(y + half)), new((int)left, (int)(y + half))]));
-                    }
+                    hints[DecodeHintType.POSSIBLE_FORMATS] = new List<BarcodeFormat> { BarcodeFormat.EAN_13 };
                 }
-                finally
+                var source = new PlanarYUVLuminanceSource(image.Luma, image.Width, image.Height, 0, 0, image.Width, image.Height, false);
+                if (reader.decode(new BinaryBitmap(new HybridBinarizer(source)), hints) is { } result)
                 {
-                    Interlocked.Decrement(ref global::Android.OS.Looper.Busy);
+                    // A 1D reader gives the two ends of the row it read; the corners are a box around them.
+                    var (left, right) = (result.ResultPoints.Min(p => p.X), result.ResultPoints.Max(p => p.X));
+                    var y = result.ResultPoints.Average(p => p.Y);
+                    var half = (right - left) / 4;
+                    found.Add(new MLBarcode(result.Text, [
+                        new((int)left, (int)(y - half)), new((int)right, (int)(y - half)),
+                        new((int)right, (int)(y + half)), new((int)left, (int)(y + half))]));
                 }
                 return new global::Android.Gms.Tasks.Task(found);
             }

@@ -16,7 +16,7 @@ namespace Android.OS
         private static readonly List<Looper> All = new();
         [ThreadStatic] private static Looper? _current;
 
-        /// <summary>Work that runs outside any looper (decoding, HTTP) and still counts as busy.</summary>
+        /// <summary>Work that runs outside any looper (a camera frame the app holds, HTTP) and still counts as busy.</summary>
         internal static int Busy;
         /// <summary>Runs on the main thread whenever its queue has nothing due: the frame's layout pass.</summary>
         internal static Action? Frame;

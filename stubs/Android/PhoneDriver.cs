@@ -237,7 +237,7 @@ namespace Android.Test
 
         /// <summary>
         /// Waits until no looper has run or has work due for settleMillis and no HTTP request or
-        /// barcode reading is under way. False if that did not happen within timeoutMillis.
+        /// camera frame is held by the app. False if that did not happen within timeoutMillis.
         /// </summary>
         public bool WaitIdle(int settleMillis = 200, int timeoutMillis = 20000)
         {
