@@ -66,8 +66,8 @@ bool Act(Action action)
     {
         screen.WriteLine("! " + e.Message.Split('\n')[0]);
     }
-    foreach (var text in phone.Screen().Where(it => it.Kind is "text" or "bitmap" && !string.IsNullOrWhiteSpace(it.Text)))
-        screen.WriteLine($"{(int)text.CenterX},{(int)text.CenterY} {text.Text}");
+    foreach (var line in phone.ScreenText())
+        screen.WriteLine(line);
     foreach (var intent in phone.StartedIntents.Skip(intentsShown))
         screen.WriteLine($"intent {intent.Action} {intent.DataString}");
     intentsShown = phone.StartedIntents.Count;

@@ -290,9 +290,9 @@ namespace Android.Test
             return (IReadOnlyList<Canvas.Drawing>)canvas.Drawings;
         });
 
-        /// <summary>The screen's texts and pictures in drawing order, one per line as "x,y text" with x,y its centre.</summary>
+        /// <summary>The screen's texts and pictures in drawing order, blank texts left out, one per line as "x,y text" with x,y its centre.</summary>
         public IReadOnlyList<string> ScreenText()
-            => Screen().Where(d => d.Kind is "text" or "bitmap").Select(d => $"{(int)d.CenterX},{(int)d.CenterY} {d.Text}").ToList();
+            => Screen().Where(d => d.Kind is "text" or "bitmap" && !string.IsNullOrWhiteSpace(d.Text)).Select(d => $"{(int)d.CenterX},{(int)d.CenterY} {d.Text}").ToList();
 
         private void Touch(MotionEventActions action, float x, float y)
         {
