@@ -67,10 +67,6 @@ namespace Android.Views
 
         public WindowInsets? RootWindowInsets => IsAttached ? WindowInsets.Current : null;
 
-        public event EventHandler? Click;
-
-        public event EventHandler<TouchEventArgs>? Touch;
-
         public event EventHandler<FocusChangeEventArgs>? FocusChange;
 
         public bool Post(Action action)
@@ -141,19 +137,8 @@ namespace Android.Views
         {
         }
 
-        /// <summary>A view with Click handlers takes the touch and clicks on the finger's lift.</summary>
-        public virtual bool OnTouchEvent(MotionEvent e)
-        {
-            if (Click == null)
-            {
-                return false;
-            }
-            if (e.Action == MotionEventActions.Up)
-            {
-                Click(this, EventArgs.Empty);
-            }
-            return true;
-        }
+        /// <summary>A plain view does not take the touch; the views that do override this.</summary>
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
 
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh)
         {
@@ -207,19 +192,7 @@ namespace Android.Views
             canvas.Restore();
         }
 
-        internal virtual bool DispatchTouchEvent(MotionEvent e)
-        {
-            if (Touch != null)
-            {
-                var args = new TouchEventArgs(true, e);
-                Touch(this, args);
-                if (args.Handled)
-                {
-                    return true;
-                }
-            }
-            return OnTouchEvent(e);
-        }
+        internal virtual bool DispatchTouchEvent(MotionEvent e) => OnTouchEvent(e);
 
         internal virtual void DispatchAttached(bool attached)
         {
@@ -238,18 +211,6 @@ namespace Android.Views
         public interface IOnApplyWindowInsetsListener
         {
             WindowInsets? OnApplyWindowInsets(View? v, WindowInsets? insets);
-        }
-
-        public class TouchEventArgs : EventArgs
-        {
-            public TouchEventArgs(bool handled, MotionEvent e)
-            {
-                Handled = handled;
-                Event = e;
-            }
-
-            public bool Handled { get; set; }
-            public MotionEvent Event { get; }
         }
 
         public class FocusChangeEventArgs : EventArgs
