@@ -26,10 +26,6 @@ namespace AndroidX.AppCompat.App
         {
         }
 
-        public void SetTitle(string? title) => _title = title;
-
-        public void SetMessage(string? message) => _message = message;
-
         /// <summary>Each line's text, start, baseline and size, with the index of its button (-1 for none).</summary>
         private List<(string Text, float X, float Y, float Size, int Button)> Lines(int width, int height, out RectF box)
         {
@@ -144,14 +140,12 @@ namespace AndroidX.Core.App
     {
         public class Builder : Java.Lang.Object
         {
-            private readonly string _channelId;
             private string? _title;
             private string? _text;
             private Android.App.PendingIntent? _contentIntent;
 
             public Builder(Context context, string channelId)
             {
-                _channelId = channelId;
             }
 
             public Builder SetContentTitle(string? title)
@@ -176,7 +170,7 @@ namespace AndroidX.Core.App
                 return this;
             }
 
-            public Android.App.Notification Build() => new(_channelId, _title, _text, _contentIntent);
+            public Android.App.Notification Build() => new(_title, _text, _contentIntent);
         }
     }
 

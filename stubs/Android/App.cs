@@ -141,8 +141,6 @@ namespace Android.App
 
         public event EventHandler? CancelEvent;
 
-        public event EventHandler? DismissEvent;
-
         public void SetCancelable(bool flag) => _cancelable = flag;
 
         public void Show()
@@ -161,7 +159,6 @@ namespace Android.App
             {
                 IsShowing = false;
                 _owner!.Dialogs.Remove(this);
-                DismissEvent?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -188,16 +185,15 @@ namespace Android.App
         internal virtual void Tap(float x, float y, int width, int height) => CancelIfCancelable();
     }
 
-    /// <summary>A notification as posted: its channel, texts and the intent a tap starts.</summary>
+    /// <summary>A notification as posted: its texts and the intent a tap starts.</summary>
     public class Notification : Java.Lang.Object
     {
-        internal Notification(string channelId, string? title, string? text, PendingIntent? contentIntent)
+        internal Notification(string? title, string? text, PendingIntent? contentIntent)
             : base($"{title}: {text}")
         {
-            (ChannelId, Title, Text, ContentIntent) = (channelId, title, text, contentIntent);
+            (Title, Text, ContentIntent) = (title, text, contentIntent);
         }
 
-        public string ChannelId { get; }
         public string? Title { get; }
         public string? Text { get; }
         public PendingIntent? ContentIntent { get; }
@@ -207,10 +203,7 @@ namespace Android.App
     {
         public NotificationChannel(string id, string? name, NotificationImportance importance)
         {
-            Id = id;
         }
-
-        public string Id { get; }
     }
 
     public enum NotificationImportance

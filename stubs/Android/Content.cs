@@ -17,7 +17,7 @@ namespace Android.Content
         public const string CameraService = "camera";
         public const string PowerService = "power";
 
-        /// <summary>The phone's storage for this app: files, cache and preferences.</summary>
+        /// <summary>The phone's storage for this app: cache and preferences.</summary>
         internal static string DataDir = Environment.GetEnvironmentVariable("ANDROID_STANDIN_DATA")
             ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "android-standin");
         internal static readonly List<Intent> StartedIntents = new();
@@ -28,8 +28,6 @@ namespace Android.Content
         public virtual Resources? Resources => SystemResources;
 
         public Java.IO.File? CacheDir => Folder("cache");
-
-        public Java.IO.File? FilesDir => Folder("files");
 
         public AssetManager? Assets => AssetManager.Instance;
 
@@ -427,18 +425,6 @@ namespace Android.Text
 {
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char>? text, int start, int beforeCount, int afterCount)
-        {
-            Text = text;
-            Start = start;
-            BeforeCount = beforeCount;
-            AfterCount = afterCount;
-        }
-
-        public IEnumerable<char>? Text { get; }
-        public int Start { get; }
-        public int BeforeCount { get; }
-        public int AfterCount { get; }
     }
 
     [Flags]

@@ -166,20 +166,14 @@ namespace Xamarin.Google.Android.Play.Core.Review.Testing
 {
     public class FakeReviewManager : Java.Lang.Object, IReviewManager
     {
-        private static int _launched;
-
         public FakeReviewManager(Context context)
         {
         }
-
-        /// <summary>How many review flows were launched in this process.</summary>
-        public static int Launched => _launched;
 
         public Tasks.Task RequestReviewFlow() => new(new Info());
 
         public Tasks.Task LaunchReviewFlow(global::Android.App.Activity activity, ReviewInfo reviewInfo)
         {
-            System.Threading.Interlocked.Increment(ref _launched);
             // The flow shows no sheet here; the device log tells that it ran.
             Console.WriteLine("I/PlayCore: review flow launched");
             return new(null);

@@ -22,8 +22,6 @@ namespace Java.Lang
             _value = value;
         }
 
-        public IntPtr Handle => IntPtr.Zero;
-
         public void Dispose()
         {
         }
@@ -59,11 +57,8 @@ namespace Java.Lang
 
     public class Class : Object
     {
-        internal readonly System.Type Type;
-
         private Class(System.Type type) : base(type.Name)
         {
-            Type = type;
         }
 
         public static Class FromType(System.Type type) => new(type);
@@ -115,7 +110,6 @@ namespace Android.Runtime
 {
     public interface IJavaObject : IDisposable
     {
-        IntPtr Handle { get; }
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]

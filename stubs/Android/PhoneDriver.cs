@@ -51,7 +51,7 @@ namespace Android.Test
             }));
         }
 
-        /// <param name="dataDirectory">Folder for the app's files, cache and preferences; null keeps
+        /// <param name="dataDirectory">Folder for the app's cache and preferences; null keeps
         /// the ANDROID_STANDIN_DATA folder (or a folder in the temp directory). Set it before the app starts.</param>
         public PhoneDriver(string? dataDirectory = null)
         {
@@ -257,21 +257,6 @@ namespace Android.Test
                 }
             }
             return idle;
-        }
-
-        /// <summary>Waits until a text containing the given one is on the screen; false after timeoutMillis.</summary>
-        public bool WaitForText(string text, int timeoutMillis = 10000)
-        {
-            var deadline = Environment.TickCount64 + timeoutMillis;
-            while (!Screen().Any(d => d.Kind == "text" && d.Text!.Contains(text)))
-            {
-                if (Environment.TickCount64 > deadline)
-                {
-                    return false;
-                }
-                Thread.Sleep(50);
-            }
-            return true;
         }
 
         /// <summary>Draws the screen: the activity's content, then any shown dialog on top, as recorded drawings.</summary>

@@ -53,17 +53,11 @@ namespace Android.Views
         public int MeasuredWidth { get; private set; }
         public int MeasuredHeight { get; private set; }
 
-        public int ScrollY
-        {
-            get => _scrollY;
-            set => ScrollTo(0, value);
-        }
+        public int ScrollY => _scrollY;
 
         internal bool IsAttached { get; private set; }
 
         internal static View? Focused => _focused;
-
-        public bool IsFocused => _focused == this;
 
         public WindowInsets? RootWindowInsets => IsAttached ? WindowInsets.Current : null;
 

@@ -92,9 +92,8 @@ namespace Android.Widget
             {
                 if (_text != value)
                 {
-                    var before = _text?.Length ?? 0;
                     _text = value;
-                    TextChanged?.Invoke(this, new TextChangedEventArgs(value, 0, before, value?.Length ?? 0));
+                    TextChanged?.Invoke(this, new TextChangedEventArgs());
                 }
             }
         }
@@ -137,16 +136,12 @@ namespace Android.Widget
         {
         }
 
-        public int SelectionStart { get; private set; }
-        public int SelectionEnd { get; private set; }
-
         public void SetSelection(int start, int stop)
         {
             if (start > (Text?.Length ?? 0) || stop > (Text?.Length ?? 0))
             {
                 throw new IndexOutOfRangeException($"setSpan ({start} ... {stop}) ends beyond length {Text?.Length ?? 0}");
             }
-            (SelectionStart, SelectionEnd) = (start, stop);
         }
 
         public override bool OnTouchEvent(MotionEvent e)
