@@ -155,6 +155,9 @@ namespace Android.Hardware.Camera2
             {
                 return;
             }
+            // The scene holds still, so each reader gets the same frame every time (ML Kit copies it).
+            var shots = request.Targets.Select(s => s.Reader).OfType<ImageReader>()
+                .Select(reader => (reader, Luma: CameraManager.Frame(reader.Width, reader.Height, scene))).ToArray();
             for (var i = 0; i < frames; i++)
             {
                 Handler.PostOn(handler, () =>
@@ -163,9 +166,9 @@ namespace Android.Hardware.Camera2
                     {
                         return;
                     }
-                    foreach (var reader in request.Targets.Select(s => s.Reader).OfType<ImageReader>())
+                    foreach (var (reader, luma) in shots)
                     {
-                        reader.Deliver(CameraManager.Frame(reader.Width, reader.Height, scene));
+                        reader.Deliver(luma);
                     }
                 }, i * CameraManager.FrameMillis);
             }
