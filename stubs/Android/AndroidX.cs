@@ -44,10 +44,11 @@ namespace AndroidX.AppCompat.App
             }
             y += 2 * pad;
             var x = right - pad;
+            var buttonPaint = new Paint { TextSize = 14 * d };
             foreach (var (button, index) in _buttons.Select((b, i) => (b, i)).OrderByDescending(b => b.b.Which))
             {
-                x -= button.Text.Length * 14 * d * 0.55f;
-                lines.Add((button.Text, x, y, 14 * d, index));
+                x -= buttonPaint.MeasureText(button.Text, 0, button.Text.Length);
+                lines.Add((button.Text, x, y, buttonPaint.TextSize, index));
                 x -= pad;
             }
             var top = (height - y - pad) / 2;
@@ -76,7 +77,7 @@ namespace AndroidX.AppCompat.App
             foreach (var line in lines.Where(l => l.Button >= 0))
             {
                 var slop = line.Size;
-                if (x >= line.X - slop && x <= line.X + line.Text.Length * line.Size * 0.55f + slop && y >= line.Y - 2 * slop && y <= line.Y + slop)
+                if (x >= line.X - slop && x <= line.X + new Paint { TextSize = line.Size }.MeasureText(line.Text, 0, line.Text.Length) + slop && y >= line.Y - 2 * slop && y <= line.Y + slop)
                 {
                     var button = _buttons[line.Button];
                     button.Handler?.Invoke(this, new DialogClickEventArgs(button.Which));

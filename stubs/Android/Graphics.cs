@@ -134,7 +134,8 @@ namespace Android.Graphics
         {
             var width = paint.MeasureText(text, 0, text.Length);
             var left = x - width * (int)paint.TextAlign / 2;
-            Add("text", text, new RectF(left, y - 1.06f * paint.TextSize, left + width, y + 0.27f * paint.TextSize), paint);
+            var metrics = paint.GetFontMetrics()!;
+            Add("text", text, new RectF(left, y + metrics.Top, left + width, y + metrics.Bottom), paint);
         }
 
         public void DrawRect(Rect r, Paint paint) => Add("rect", null, new RectF(r.Left, r.Top, r.Right, r.Bottom), paint);
