@@ -211,15 +211,7 @@ namespace Android.Test
             var type = Running.GetType().Assembly.GetTypes().First(t => t.IsSubclassOf(typeof(FirebaseMessagingService)) && !t.IsAbstract);
             var service = (FirebaseMessagingService)Activator.CreateInstance(type)!;
             var message = new RemoteMessage($"message-{++_pushes}", new Dictionary<string, string>(data), title, body);
-            Interlocked.Increment(ref Looper.Busy);
-            try
-            {
-                System.Threading.Tasks.Task.Run(() => service.OnMessageReceived(message)).GetAwaiter().GetResult();
-            }
-            finally
-            {
-                Interlocked.Decrement(ref Looper.Busy);
-            }
+            System.Threading.Tasks.Task.Run(() => service.OnMessageReceived(message)).GetAwaiter().GetResult();
             WaitIdle();
         }
 
