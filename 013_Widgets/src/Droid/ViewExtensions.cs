@@ -27,8 +27,9 @@ namespace Widgets.Droid
                 view.LayoutParameters = lp;
             }
 
-            widget.PositionValue.Subscribe(Place, disposables);
-            widget.SizeValue.Subscribe(Place, disposables);
+            disposables.Add(widget.PositionValue.SubscribeToChanges(Place));
+            disposables.Add(widget.SizeValue.SubscribeToChanges(Place));
+            Place();
             widget.VisibleValue.Subscribe(visible => view.Visibility = visible ? ViewStates.Visible : ViewStates.Gone, disposables);
         }
 
