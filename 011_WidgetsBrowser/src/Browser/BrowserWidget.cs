@@ -27,11 +27,6 @@ namespace Widgets.Browser
         /// </summary>
         public readonly BindableValue<Func<string, bool>> CanNavigateToValue = new BindableValue<Func<string, bool>>();
 
-        public readonly BindableValue<string> CurrentUrlValue = new BindableValue<string>();
-        public readonly BindableValue<int> ProgressValue = new BindableValue<int>();
-        public readonly BindableValue<bool> CanGoBackValue = new BindableValue<bool>();
-        public readonly BindableValue<bool> CanPrintValue = new BindableValue<bool>();
-
         public readonly BindableCallback GoBackCallback = new BindableCallback();
         public readonly BindableCallback GoForwardCallback = new BindableCallback();
         public readonly BindableCallback ReloadCallback = new BindableCallback();
@@ -41,10 +36,10 @@ namespace Widgets.Browser
         public IReadOnlyDictionary<string, (string username, string password)> Credentials { get => CredentialsValue.Value; set => CredentialsValue.Value = value; }
         public Func<string, bool> CanNavigateTo { get => CanNavigateToValue.Value; set => CanNavigateToValue.Value = value; }
 
-        public string CurrentUrl { get => CurrentUrlValue.Value; set => CurrentUrlValue.Value = value; }
-        public int Progress { get => ProgressValue.Value; set => ProgressValue.Value = value; }
-        public bool CanGoBack { get => CanGoBackValue.Value; set => CanGoBackValue.Value = value; }
-        public bool CanPrint { get => CanPrintValue.Value; set => CanPrintValue.Value = value; }
+        public string CurrentUrl { get; set; }
+        public int Progress { get; set; }
+        public bool CanGoBack { get; set; }
+        public bool CanPrint { get; set; }
 
         /// <summary>
         /// Set by the view while it shows this widget, null otherwise.
