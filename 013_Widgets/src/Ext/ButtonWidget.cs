@@ -17,7 +17,6 @@ namespace Widgets.Ext
         private readonly TextWidget _label = new TextWidget();
         private Vector2 _iconSize;
         private Thickness _padding;
-        private string? _styleId;
         internal bool AutoHugging;
 
         public ButtonWidget()
@@ -77,12 +76,7 @@ namespace Widgets.Ext
 
         public string? StyleId
         {
-            get => _styleId;
-            set
-            {
-                _styleId = value;
-                Styles.Apply(this, value);
-            }
+            set => Styles.Apply(this, value);
         }
 
         public bool AnimateInteractions { get; set; }

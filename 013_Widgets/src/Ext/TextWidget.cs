@@ -19,7 +19,6 @@ namespace Widgets.Ext
         private TextAlignment _verticalTextAlignment = TextAlignment.Center;
         private bool _ellipsize;
         private bool _multiline;
-        private string? _styleId;
         private float _wrappedWidth = float.NaN;
         internal bool AutoHugging;
         internal bool AutoWrapping;
@@ -47,12 +46,7 @@ namespace Widgets.Ext
 
         public string? StyleId
         {
-            get => _styleId;
-            set
-            {
-                _styleId = value;
-                Styles.Apply(this, value);
-            }
+            set => Styles.Apply(this, value);
         }
 
         /// <summary>
