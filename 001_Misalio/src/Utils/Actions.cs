@@ -1,31 +1,17 @@
 using System;
-using System.Threading;
+using System.Reactive.Disposables;
 
 namespace Utils
 {
     public static class Actions
     {
         /// <summary>
-        /// Returns a handle that runs onDispose on its first Dispose; later calls do nothing.
+        /// Returns a handle that runs onDispose on its first Dispose; later calls do nothing
+        /// (System.Reactive's Disposable.Create).
         /// </summary>
         public static IDisposable Using(Action onDispose)
         {
-            return new ActionDisposable(onDispose);
-        }
-
-        private sealed class ActionDisposable : IDisposable
-        {
-            private Action _onDispose;
-
-            public ActionDisposable(Action onDispose)
-            {
-                _onDispose = onDispose;
-            }
-
-            public void Dispose()
-            {
-                Interlocked.Exchange(ref _onDispose, null)?.Invoke();
-            }
+            return Disposable.Create(onDispose);
         }
     }
 }
