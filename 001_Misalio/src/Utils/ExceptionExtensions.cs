@@ -17,8 +17,6 @@ namespace Utils
             {
                 switch (it)
                 {
-                    case AggregateException aggregate when aggregate.InnerExceptions.Count > 0:
-                        return aggregate.InnerExceptions[0].IsNoInternetConnection();
                     case SocketException:
                     case IOException:
                     case TimeoutException:
