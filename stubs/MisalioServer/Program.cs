@@ -30,7 +30,7 @@ public static class Program
             return Store.Statuses.Select(it => new { it.id, it.name });
         }));
         app.MapPost("/api/orders", (Req r, string? search, string? status) => Answer(() => store.Orders(r, search, status)));
-        app.MapPost("/api/orders/submit", (Req r, string? marketRef) => Answer(() => store.Submit(r, marketRef)));
+        app.MapPost("/api/orders/submit", (Req r) => Answer(() => store.Submit(r)));
         app.MapPost("/api/orders/{id}/recalculate", (Req r, string id) => Answer(() => store.Recalculate(r, id)));
         app.MapPost("/api/address/autocomplete", (Req r, string? input, string? country) => Answer(() => store.Autocomplete(r, input, country)));
         app.MapPost("/api/address/zip", (Req r, string? placeId) => Answer(() => store.Zip(r, placeId)));

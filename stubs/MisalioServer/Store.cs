@@ -22,7 +22,6 @@ public class Req
     public string? token { get; set; }
     public string? email { get; set; }
     public string? password { get; set; }
-    public string? marketRef { get; set; }
     public string? code { get; set; }
     public double total { get; set; }
     public int itemsCount { get; set; }
@@ -41,8 +40,6 @@ public class Req
     public string? paypalEmail { get; set; }
     public string? bonusId { get; set; }
     public string? baseAff { get; set; }
-    public string? trafficSource { get; set; }
-    public string? freezeId { get; set; }
     public List<Product>? products { get; set; }
 }
 
@@ -57,7 +54,7 @@ public record Address(string street, string city, string state, string country, 
 
 public class Account
 {
-    public string UserId, Email, Password, MarketRef;
+    public string UserId, Email, Password;
     public string FirstName, LastName, Phone, Country, State, Address1, Address2, City, Zip, PaypalEmail;
     public readonly HashSet<string> Tokens = new();
 
@@ -71,7 +68,7 @@ public record OrderItem(string isbn13, string title, int count, double price);
 
 public class Order
 {
-    public string Id, UserId, StatusId, PayType, PaypalEmail, BaseAff, TrafficSource, MarketRef;
+    public string Id, UserId, StatusId, PayType, BaseAff;
     public DateTime Placed;
     public List<OrderItem> Items;
     public double Bonus;
@@ -135,7 +132,7 @@ public class Store
                 throw new Refusal("The password must have at least 6 characters");
             if (FindByEmail(r.email) != null)
                 throw new Refusal("An account with this email already exists");
-            var account = new Account { UserId = (_nextUserId++).ToString(), Email = r.email, Password = r.password, MarketRef = r.marketRef };
+            var account = new Account { UserId = (_nextUserId++).ToString(), Email = r.email, Password = r.password };
             _accounts[account.UserId] = account;
             return new { userId = account.UserId };
         }
@@ -264,7 +261,7 @@ public class Store
     /// for more copies than are still wanted gets what is left, and the order waits on hold until
     /// the user accepts the recalculated offer.
     /// </summary>
-    public object Submit(Req r, string? marketRef)
+    public object Submit(Req r)
     {
         var a = Auth(r.userId, r.token);
         lock (this)
@@ -290,8 +287,7 @@ public class Store
             {
                 Id = (_nextOrderId++).ToString(), UserId = a.UserId, Placed = DateTime.UtcNow, Items = items, Bonus = bonus,
                 StatusId = offers.Any(it => it.offer.count < it.p.qty) ? OnHold : ApprovedForShipping,
-                PayType = r.payType, PaypalEmail = r.paypalEmail, BaseAff = r.baseAff, TrafficSource = r.trafficSource,
-                MarketRef = marketRef
+                PayType = r.payType, BaseAff = r.baseAff
             };
             _orders.Add(order);
             return new { orderId = order.Id };
