@@ -165,17 +165,18 @@ namespace Misalio
                 request.Content = JsonContent.Create(body, body.GetType(), options: Json.Options);
             using var response = await Http.SendAsync(request);
             var text = await response.Content.ReadAsStringAsync();
-            JsonNode? result = null;
+            JsonNode? node = null, result = null;
             try
             {
-                result = JsonNode.Parse(text)?["result"];
+                node = JsonNode.Parse(text);
+                result = node?["result"];
             }
             catch (JsonException)
             {
             }
             if ((string?)result?["status"] != "ok")
                 throw new MisalioApiException((string?)result?["text"] ?? $"{(int)response.StatusCode} {response.ReasonPhrase}");
-            return JsonSerializer.Deserialize<T>(text, Json.Options);
+            return node.Deserialize<T>(Json.Options);
         }
     }
 }
