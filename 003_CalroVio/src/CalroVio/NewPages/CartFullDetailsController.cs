@@ -31,6 +31,7 @@ internal class CartFullDetailsController
     public IObservable<string> ObserveCheckoutErrorMessage() => _checkoutErrorMessage;
     public IObservable<bool> ObserveCanCheckout() => _canCheckout;
     public IObservable<string> ObserveBonusInfo() => _bonusInfo;
+    public IObservable<MinCartPriceDetails> ObserveMinPriceDetails() => _minPriceController.ObserveDetails();
 
     public CartFullDetailsController(MisalioServicesContainer servicesContainer, SessionManager sessionManager)
     {

@@ -33,11 +33,15 @@ internal class HomePageController : DefaultPageControllerBase
 
     public override DefaultPageWidgetBase Page => _page;
 
-    public HomePageController(MisalioServicesContainer servicesContainer)
+    /// <summary>
+    /// The cart's totals come from the controller the cart and checkout share, so the minimum is
+    /// fetched and the totals worked out once.
+    /// </summary>
+    public HomePageController(MisalioServicesContainer servicesContainer, CartFullDetailsController cartFullDetailsController)
     {
         _servicesContainer = servicesContainer;
         _page = new HomePageWidget(servicesContainer.ImageRepository, servicesContainer.PlatformInfo) { Listener = this };
-        new MinPriceController(servicesContainer).ObserveDetails().Subscribe(_page.UpdateCart);
+        cartFullDetailsController.ObserveMinPriceDetails().Subscribe(_page.UpdateCart);
     }
 
     internal async Task RunAsync(HomeState state)

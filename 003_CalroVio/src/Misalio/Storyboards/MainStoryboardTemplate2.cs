@@ -71,9 +71,9 @@ namespace Misalio.Storyboards
             _sessionManager = new SessionManager(container.Storage);
             var tracker = new TrackerComponent(container.Analytics);
             var affilate = new AffilateInitialFeature(container.Deeplink, container.Storage);
-            // The cart and the checkout steps share one coupon and one minimum.
+            // Home, the cart and the checkout steps share one coupon and one minimum.
             var cartFullDetails = new CartFullDetailsController(container, _sessionManager);
-            _home = new HomePageController(container);
+            _home = new HomePageController(container, cartFullDetails);
             _cart = new CartPageController(container, cartFullDetails);
             _login = new LoginPageController(container, _sessionManager, tracker);
             _registration = new RegistrationPageController(container, _sessionManager, tracker);
