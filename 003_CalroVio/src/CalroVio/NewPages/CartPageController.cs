@@ -115,14 +115,7 @@ internal class CartPageController : DefaultPageControllerBase
         }
         catch (Exception e)
         {
-            if (e.IsNoInternetConnection())
-            {
-                _page.NoInternet = true;
-            }
-            else
-            {
-                await _page.DisplayAlert(null, e.ExtractMessage(), "OK");
-            }
+            await ShowFailure(e);
         }
     }
 }

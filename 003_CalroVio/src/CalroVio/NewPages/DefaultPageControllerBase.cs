@@ -1,5 +1,6 @@
 using System;
 using System.Net.NetworkInformation;
+using System.Threading.Tasks;
 using Misalio;
 using Utils;
 
@@ -50,5 +51,19 @@ public abstract class DefaultPageControllerBase : IPageController
         {
             Page.NoInternet = true;
         }
+    }
+
+    /// <summary>
+    /// A request that failed shows the no-internet panel when the network was the cause, and
+    /// the service's message as an alert otherwise.
+    /// </summary>
+    protected Task ShowFailure(Exception e, string? title = null)
+    {
+        if (e.IsNoInternetConnection())
+        {
+            Page.NoInternet = true;
+            return Task.CompletedTask;
+        }
+        return Page.DisplayAlert(title, e.ExtractMessage(), "OK");
     }
 }

@@ -86,14 +86,7 @@ internal class HomePageController : DefaultPageControllerBase
         }
         catch (Exception e)
         {
-            if (e.IsNoInternetConnection())
-            {
-                _page.NoInternet = true;
-            }
-            else
-            {
-                await _page.DisplayAlert(isbn.Value, e.ExtractMessage(), "OK");
-            }
+            await ShowFailure(e, isbn.Value);
         }
     }
 }
