@@ -9,8 +9,6 @@ using Widgets.Core;
 using Widgets.Droid;
 using Widgets.Ext;
 using Xunit;
-using ZXing;
-using ZXing.Common;
 
 namespace RenraRa.Tests;
 
@@ -117,32 +115,10 @@ public class WidgetViewTests : IDisposable
         var flash = Button("Flash", () => scanner.Torch = !scanner.Torch, 0);
         Show(new OverflowWidget { Widgets = { scanner, flash } });
 
-        _driver.PointCamera(Ean13Image("9780306406157"));
-        Assert.Contains("9780306406157", read);
+        _driver.PointCamera(PhoneProcess.Barcode);
+        Assert.Contains("9780134685991", read);
         Assert.False(_driver.TorchOn);
         _driver.TapText("Flash");
         Assert.True(_driver.TorchOn);
-    }
-
-    /// <summary>
-    /// The code drawn by ZXing, saved as a top-down 32-bit BMP, a format the phone's camera reads.
-    /// </summary>
-    private static string Ean13Image(string code)
-    {
-        var image = new BarcodeWriterPixelData { Format = BarcodeFormat.EAN_13, Options = new EncodingOptions { Width = 400, Height = 160, Margin = 20 } }.Write(code);
-        var path = Path.Combine(Path.GetTempPath(), $"ean13-{code}.bmp");
-        using var bmp = new BinaryWriter(File.Create(path));
-        bmp.Write((ushort)0x4D42);
-        bmp.Write(54 + image.Pixels.Length);
-        bmp.Write(0);
-        bmp.Write(54);
-        bmp.Write(40);
-        bmp.Write(image.Width);
-        bmp.Write(-image.Height);
-        bmp.Write((ushort)1);
-        bmp.Write((ushort)32);
-        bmp.Write(new byte[24]);
-        bmp.Write(image.Pixels);
-        return path;
     }
 }
