@@ -7,7 +7,7 @@ using RenraRa.Droid;
 using System.Text.RegularExpressions;
 
 const string Marker = "--- end of screen ---";
-const string Commands = "tap TEXT | tap X Y | swipe X1 Y1 X2 Y2 | type TEXT | back | camera [FILE] | link URL | push KEY=VALUE ... | web URL | quit";
+const string Commands = "tap TEXT | tap X Y | swipe X1 Y1 X2 Y2 | type TEXT | back | camera [FILE] | link URL | push KEY=VALUE ... | notification TITLE | web URL | quit";
 
 // The screen goes to standard output; what the app writes to the console is the device log, so
 // it goes to standard error with the app's logger.
@@ -33,6 +33,7 @@ while (Console.ReadLine()?.Trim() is { } line && line != "quit")
         // A value runs to the next " KEY=", so it may hold spaces.
         ("push", _) => () => phone.Push(Regex.Matches(rest, @"(?:^|\s)(\S+?)=(.*?)(?=\s+\S+?=|\s*$)")
             .ToDictionary(it => it.Groups[1].Value, it => it.Groups[2].Value)),
+        ("notification", _) => () => phone.TapNotification(rest),
         ("web", _) => () => phone.TapLink(rest),
         // An empty line only looks at the screen again, as after a wait.
         ("", _) => () => { },

@@ -199,35 +199,15 @@ namespace Com.Microsoft.Clarity
 
     public static class ClaritySdk
     {
-        private static readonly List<string> Sent = new();
-
-        /// <summary>The configuration Clarity was installed with, or null before.</summary>
-        public static ClarityConfig? Config { get; private set; }
-
-        /// <summary>The custom events sent, in order.</summary>
-        public static IReadOnlyList<string> CustomEvents
-        {
-            get
-            {
-                lock (Sent)
-                {
-                    return Sent.ToArray();
-                }
-            }
-        }
-
         public static bool Initialize(Context context, ClarityConfig config)
         {
-            Config = config;
+            Console.WriteLine($"I/Clarity: initialized for project {config.ProjectId}");
             return true;
         }
 
         public static bool SendCustomEvent(string value)
         {
-            lock (Sent)
-            {
-                Sent.Add(value);
-            }
+            Console.WriteLine($"I/Clarity: custom event {value}");
             return true;
         }
     }

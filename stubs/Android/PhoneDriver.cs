@@ -193,13 +193,20 @@ namespace Android.Test
         }
 
         /// <summary>Opens a deep link while the activity runs: OnPause, OnNewIntent with a VIEW intent, OnResume.</summary>
-        public void OpenLink(string url)
+        public void OpenLink(string url) => Deliver(new Intent(Intent.ActionView, Net.Uri.Parse(url)));
+
+        /// <summary>Taps the latest posted notification with the title: its content intent reaches the running (single-top) activity as a new intent.</summary>
+        public void TapNotification(string title) =>
+            Deliver(AndroidX.Core.App.NotificationManagerCompat.Posted.LastOrDefault(it => it.Title == title)?.ContentIntent?.Intent
+                ?? throw new InvalidOperationException("No notification titled " + title + "."));
+
+        private void Deliver(Intent intent)
         {
             OnMain(() =>
             {
                 var activity = Running;
                 activity.PerformPause();
-                activity.OnNewIntent(new Intent(Intent.ActionView, Net.Uri.Parse(url)));
+                activity.OnNewIntent(intent);
                 activity.PerformResume();
             });
             WaitIdle();

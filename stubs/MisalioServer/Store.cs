@@ -276,7 +276,8 @@ public class Store
                 throw new Refusal("Payment by check is not available in Canada");
             var offers = r.products.Select(p => (p, offer: Offer(p.isbn13, p.condition, p.qty))).ToList();
             var items = offers.Select(it => new OrderItem(it.p.isbn13, it.offer.book.title, it.offer.count, it.offer.price)).ToList();
-            var total = items.Sum(it => it.price);
+            // In cents once, as the app sends the total to /api/promo, so the bonus is the one it was offered.
+            var total = Math.Round(items.Sum(it => it.price), 2);
             var bonus = string.Equals(r.bonusId, CouponCode, StringComparison.OrdinalIgnoreCase) ? Math.Round(total * CouponShare, 2) : 0;
             var min = MinTotal(a.Country);
             if (total + bonus < min)

@@ -122,13 +122,22 @@ public class MisalioApiTests(MisalioServerFixture server)
         Assert.Equal(("BOOKS10", 4.25), (bonus.bonusId, bonus.bonusAmount));
         var refused = await Assert.ThrowsAsync<MisalioApiException>(() => MisalioApi.CheckPromo("FREE", session.userId, 42.50, 3));
         Assert.Equal("Coupon code “FREE” is not valid", refused.Message);
+
+        // The order keeps the bonus offered for the same cart: The Animal Council $0.95 + Eloquent Scripts $11.20.
+        var offered = await MisalioApi.CheckPromo("BOOKS10", session.userId, 12.15, 2);
+        await SubmitAsync(session, "9780451526342,9781593275846", 1, "BOOKS10");
+        var order = Assert.Single((await MisalioApi.GetOrdersAsync(session, 1, 10, null, OrderStatus.AllStatuses)).orders);
+        Assert.Equal(12.15 + offered.bonusAmount, order.price, 2);
     }
 
-    private static Task<SubmitResponse.Result.Payload> SubmitAsync(Session session, string isbn, int qty, string bonusId = null) =>
+    /// <summary>
+    /// An order of qty copies in very good condition of each of the comma-separated ISBNs.
+    /// </summary>
+    private static Task<SubmitResponse.Result.Payload> SubmitAsync(Session session, string isbns, int qty, string bonusId = null) =>
         MisalioApi.SubmitV2(new SubmitV2Request
         {
             userId = session.userId, token = session.token, payType = "check", bonusId = bonusId, freezeId = "f",
-            products = [new() { isbn13 = isbn, qty = qty, condition = MisalioApi.GetApiCondition(ConditionTypes.VeryGood), edition = MisalioApi.GetApiEdition(EditionTypes.Regular) }]
+            products = isbns.Split(',').Select(isbn => new SubmitV2Request.Product { isbn13 = isbn, qty = qty, condition = MisalioApi.GetApiCondition(ConditionTypes.VeryGood), edition = MisalioApi.GetApiEdition(EditionTypes.Regular) }).ToList()
         }, "");
 
     [Fact]

@@ -26,6 +26,25 @@ public class PageFlowTests
     }
 
     [Fact]
+    public async Task AStartWithoutTheServicePricesTheCartOnceItAnswers()
+    {
+        var first = await StartAsync();
+        first.Do("camera " + Barcode);
+        await using var phone = await first.RestartOfflineAsync();
+        await Task.Delay(3000);
+        Assert.Contains("Scanner", phone.Do(""));
+        Assert.DoesNotContain("$18.50", phone.Screen);
+
+        await phone.ServerUpAsync();
+        for (var tries = 0; tries < 40 && !phone.Screen.Contains("$18.50"); tries++)
+        {
+            await Task.Delay(500);
+            phone.Do("");
+        }
+        Assert.Contains("$18.50", phone.Screen);
+    }
+
+    [Fact]
     public async Task ABookTheServiceRefusesShowsItsMessage()
     {
         await using var phone = await StartAsync();

@@ -148,7 +148,7 @@ public class PhoneJobTests
     }
 
     [Fact]
-    public async Task AnalyticsEventsReachFirebaseAndAppsFlyer()
+    public async Task AnalyticsEventsReachFirebaseAppsFlyerAndClarity()
     {
         await using var phone = await StartAsync();
         ScanAndOpenCart(phone);
@@ -157,5 +157,6 @@ public class PhoneJobTests
 
         Assert.Contains("I/FA: Logging event: RegisterFromSignInPressed", phone.Log);
         Assert.Contains("I/AppsFlyer: event RegisterFromSignInPressed", phone.Log);
+        Assert.Contains("I/Clarity: custom event ak_android_app_start", phone.Log);
     }
 }

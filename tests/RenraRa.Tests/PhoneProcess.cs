@@ -24,11 +24,11 @@ public sealed class PhoneProcess : IAsyncDisposable
     private readonly WebApplication _server;
     private readonly Process _phone;
     private readonly StringBuilder _log = new();
-    private readonly string _data = Directory.CreateTempSubdirectory("renrara-phone").FullName;
+    private readonly string _data;
 
-    private PhoneProcess(WebApplication server)
+    private PhoneProcess(WebApplication server, string baseUrl, string data)
     {
-        _server = server;
+        (_server, BaseUrl, _data) = (server, baseUrl, data);
         var start = new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "RenraRa.Tests"), Path.Combine("example", "Phone")), "Phone.dll")])
         {
             RedirectStandardInput = true,
@@ -45,7 +45,7 @@ public sealed class PhoneProcess : IAsyncDisposable
         Screen = ReadScreen();
     }
 
-    public string BaseUrl => _server.Urls.First();
+    public string BaseUrl { get; }
 
     /// <summary>
     /// The screen printed last: a line "x,y text" per drawn text, then intents started.
@@ -77,8 +77,20 @@ public sealed class PhoneProcess : IAsyncDisposable
     {
         var server = MisalioServer.Program.Build(["--urls", "http://127.0.0.1:0"]);
         await server.StartAsync();
-        return new PhoneProcess(server);
+        return new PhoneProcess(server, server.Urls.First(), Directory.CreateTempSubdirectory("renrara-phone").FullName);
     }
+
+    /// <summary>
+    /// Quits the app and starts it again on its files while its server is down; a new server on
+    /// the same address comes up with ServerUpAsync.
+    /// </summary>
+    public async Task<PhoneProcess> RestartOfflineAsync()
+    {
+        await QuitAsync();
+        return new PhoneProcess(MisalioServer.Program.Build(["--urls", BaseUrl]), BaseUrl, _data);
+    }
+
+    public Task ServerUpAsync() => _server.StartAsync();
 
     public string Do(string command)
     {
@@ -148,7 +160,7 @@ public sealed class PhoneProcess : IAsyncDisposable
 
     private static string FindRoot(string dir) => File.Exists(Path.Combine(dir, "RenraRa.slnx")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar))!);
 
-    public async ValueTask DisposeAsync()
+    private async Task QuitAsync()
     {
         _phone.StandardInput.WriteLine("quit");
         if (!_phone.WaitForExit(10000))
@@ -156,6 +168,11 @@ public sealed class PhoneProcess : IAsyncDisposable
             _phone.Kill(true);
         }
         await _server.DisposeAsync();
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await QuitAsync();
         Directory.Delete(_data, true);
     }
 }

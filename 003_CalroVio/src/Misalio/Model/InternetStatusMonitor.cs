@@ -19,19 +19,23 @@ namespace Misalio.Misalio.Model.Requests
         private static readonly TimeSpan MaxRetryDelay = TimeSpan.FromMinutes(1);
 
         /// <summary>
-        /// A call the user waits for: a connectivity failure is tried once more after a second,
-        /// then thrown so the page can show it; any other error is thrown at once.
+        /// A call the user waits for: a connectivity failure is retried, as in Run2, until the
+        /// service answers; any other error is thrown at once.
         /// </summary>
         public static async Task<T> Run<T>(Func<Task<T>> action)
         {
-            try
+            var delay = FirstRetryDelay;
+            while (true)
             {
-                return await action();
-            }
-            catch (Exception e) when (e.IsNoInternetConnection())
-            {
-                await Task.Delay(FirstRetryDelay);
-                return await action();
+                try
+                {
+                    return await action();
+                }
+                catch (Exception e) when (e.IsNoInternetConnection())
+                {
+                }
+                await Task.Delay(delay);
+                delay = delay * 2 < MaxRetryDelay ? delay * 2 : MaxRetryDelay;
             }
         }
 
