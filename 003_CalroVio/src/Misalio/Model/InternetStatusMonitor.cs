@@ -19,31 +19,27 @@ namespace Misalio.Misalio.Model.Requests
         private static readonly TimeSpan MaxRetryDelay = TimeSpan.FromMinutes(1);
 
         /// <summary>
-        /// A call the user waits for: a connectivity failure is retried, as in Run2, until the
-        /// service answers; any other error is thrown at once.
+        /// A call the user waits for: a connectivity failure is retried until the service answers;
+        /// any other error is thrown at once.
         /// </summary>
-        public static async Task<T> Run<T>(Func<Task<T>> action)
-        {
-            var delay = FirstRetryDelay;
-            while (true)
-            {
-                try
-                {
-                    return await action();
-                }
-                catch (Exception e) when (e.IsNoInternetConnection())
-                {
-                }
-                await Task.Delay(delay);
-                delay = delay * 2 < MaxRetryDelay ? delay * 2 : MaxRetryDelay;
-            }
-        }
+        public static Task<T> Run<T>(Func<Task<T>> action) => Retry(action, e => e.IsNoInternetConnection());
 
         /// <summary>
         /// A background load that nobody awaits for an answer (its callers are async void): it is
-        /// retried until it succeeds and never throws.
+        /// retried until it succeeds and never throws; errors other than connectivity are logged.
         /// </summary>
-        public static async Task<T> Run2<T>(Func<Task<T>> action)
+        public static Task<T> Run2<T>(Func<Task<T>> action) => Retry(action, e =>
+        {
+            if (!e.IsNoInternetConnection())
+                Log.Error(e);
+            return true;
+        });
+
+        /// <summary>
+        /// Runs the action until it answers, pausing before each retry; an error that retries
+        /// refuses is thrown.
+        /// </summary>
+        private static async Task<T> Retry<T>(Func<Task<T>> action, Func<Exception, bool> retries)
         {
             var delay = FirstRetryDelay;
             while (true)
@@ -52,10 +48,8 @@ namespace Misalio.Misalio.Model.Requests
                 {
                     return await action();
                 }
-                catch (Exception e)
+                catch (Exception e) when (retries(e))
                 {
-                    if (!e.IsNoInternetConnection())
-                        Log.Error(e);
                 }
                 await Task.Delay(delay);
                 delay = delay * 2 < MaxRetryDelay ? delay * 2 : MaxRetryDelay;
