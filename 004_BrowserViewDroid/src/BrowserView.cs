@@ -165,8 +165,8 @@ namespace BrowserView.Droid
                 ActiveWebView.GoBack();
             }
 
-            // If there are 2 views, then close the second one
-            if (ChildCount > 1)
+            // Else if there are 2 views, then close the second one
+            else if (ChildCount > 1)
             {
                 ActiveWebView.EvaluateJavascript("window.close()", null);
             }
@@ -290,9 +290,9 @@ namespace BrowserView.Droid
                     var attributes = builder.Build();
                     printManager.Print("Print web page", webAdapter, attributes);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    // ignored
+                    Console.WriteLine($"### PrintPage | {e}");
                 }
             });
         }

@@ -56,14 +56,22 @@ class CustomWebViewClient : WebViewClient
     }
 
     /// <summary>
-    /// Without matching credentials the handler is neither used to proceed nor cancelled, so the
-    /// request stays pending.
+    /// Without matching credentials the handler is cancelled, so the request does not stay pending.
     /// </summary>
     public override void OnReceivedHttpAuthRequest(WebView? view, HttpAuthHandler? handler, string? host, string? realm)
     {
         // Credentials handling isn't very portable, and you need to
         // know the container, so turn over to the platform binding for this one
 
-        _onReceivedHttpAuthRequest(host, handler!.Proceed);
+        var proceeded = false;
+        _onReceivedHttpAuthRequest(host, (username, password) =>
+        {
+            proceeded = true;
+            handler!.Proceed(username, password);
+        });
+        if (!proceeded)
+        {
+            handler!.Cancel();
+        }
     }
 }

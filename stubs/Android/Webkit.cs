@@ -194,6 +194,10 @@ namespace Android.Webkit
         public void Proceed(string? username, string? password)
         {
         }
+
+        public void Cancel()
+        {
+        }
     }
 
     public interface IValueCallback

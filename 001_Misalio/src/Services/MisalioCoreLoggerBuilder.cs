@@ -27,7 +27,7 @@ namespace Services
 
         public static void Init(params LogTarget[] targets)
         {
-            LoggerFactory<ServicesLoggerBuilder>.Init(targets);
+            LoggerFactory<MisalioCoreLoggerBuilder>.Init(targets);
         }
     }
 }

@@ -65,7 +65,7 @@ namespace RenraRa.Droid
 
             => _other.GetDeviceName();
         public string GetSystemName()
-            => _other.GetDeviceName();
+            => _other.GetSystemName();
 
     }
 }

@@ -325,7 +325,7 @@ public class Camera2View : FrameLayout, TextureView.ISurfaceTextureListener
                                     default:
                                         return (it.X, it.Y);
                                 }
-                            }).ToArray();
+                            }).ToArray() ?? new (int, int)[4];
 
                         barcodeResults.Add(new DetectorViewResult.Barcode(barcode.RawValue, cornerPoints));
                     }
@@ -344,7 +344,7 @@ public class Camera2View : FrameLayout, TextureView.ISurfaceTextureListener
                     foreach (var textBlock in vision.TextBlocks)
                     {
                         var cornerPoints = textBlock.GetCornerPoints()?
-                            .Select(it => (it.X, it.Y)).ToArray();
+                            .Select(it => (it.X, it.Y)).ToArray() ?? new (int, int)[4];
 
                         textBlocks.Add(new DetectorViewResult.TextBlock(textBlock.Text, cornerPoints));
                     }

@@ -135,13 +135,7 @@ namespace Widgets.Browser.Droid
                 return;
             }
 
-            // Markup is only loaded while no address is set, so setting both loads neither from
-            // these handlers.
-            if (!string.IsNullOrEmpty(browser.UrlValue.Value))
-            {
-                return;
-            }
-
+            // Markup is loaded whether or not an address is set, since it takes precedence.
             var html = browser.HtmlValue.Value;
             if (string.IsNullOrEmpty(html))
             {

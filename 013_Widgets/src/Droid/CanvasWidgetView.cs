@@ -237,8 +237,9 @@ namespace Widgets.Droid
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Console.WriteLine($"### {nameof(OnDraw)} | {e}");
             }
         }
 

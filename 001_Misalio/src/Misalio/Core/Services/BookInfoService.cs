@@ -107,8 +107,8 @@ public class BookInfoService : IBookInfoService
     }
 
     /// <summary>
-    /// async void: the caller cannot await it, and every exception is swallowed so the loop's
-    /// failure never reaches the caller.
+    /// async void: the caller cannot await it, so the loop's failure is logged and never reaches
+    /// the caller.
     /// </summary>
     public async void Start(CancellationToken token)
     {
@@ -126,8 +126,9 @@ public class BookInfoService : IBookInfoService
         catch (TaskCanceledException)
         {
         }
-        catch
+        catch (Exception e)
         {
+            MisalioCoreLoggerBuilder.Shared.Error(e);
         }
     }
 
