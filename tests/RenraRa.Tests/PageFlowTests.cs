@@ -45,6 +45,19 @@ public class PageFlowTests
     }
 
     [Fact]
+    public async Task AStartWithABookTheServiceNoLongerWantsShowsHome()
+    {
+        var first = await StartAsync();
+        first.Do("camera " + Barcode);
+        var (userId, token) = await first.AccountAsync(Email);
+        await Sell(first, userId, token, "9780134685991", 3);
+
+        await using var phone = first.Restart();
+        await Task.Delay(2000);
+        Assert.Contains("Scanner", phone.Do(""));
+    }
+
+    [Fact]
     public async Task ABookTheServiceRefusesShowsItsMessage()
     {
         await using var phone = await StartAsync();

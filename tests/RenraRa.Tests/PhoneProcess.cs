@@ -92,6 +92,16 @@ public sealed class PhoneProcess : IAsyncDisposable
 
     public Task ServerUpAsync() => _server.StartAsync();
 
+    /// <summary>
+    /// Quits the app and starts it again on its files and its server.
+    /// </summary>
+    public PhoneProcess Restart()
+    {
+        _phone.StandardInput.WriteLine("quit");
+        _phone.WaitForExit(10000);
+        return new PhoneProcess(_server, BaseUrl, _data);
+    }
+
     public string Do(string command)
     {
         _phone.StandardInput.WriteLine(command);

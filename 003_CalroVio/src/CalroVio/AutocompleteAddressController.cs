@@ -99,7 +99,7 @@ internal class AutocompleteAddressController
             return addressInfo;
         }
 
-        // A description with fewer than two parts makes parts[1] throw.
+        // A description with fewer than two parts has no city.
         var parts = address.description.Split(',', StringSplitOptions.TrimEntries);
         string state = null;
         switch (parts.Length)
@@ -119,7 +119,7 @@ internal class AutocompleteAddressController
         addressInfo = new AutocompleteAddressInfo
         {
             Street = parts[0],
-            City = parts[1],
+            City = parts.Length > 1 ? parts[1] : "",
             StateCode = StateCodes.GetCode(countryCode, state),
             CountryCode = countryCode,
             Zip = zip

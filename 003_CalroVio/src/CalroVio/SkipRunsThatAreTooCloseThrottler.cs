@@ -35,11 +35,12 @@ internal class SkipRunsThatAreTooCloseThrottler<T>
             return;
         }
 
-        _activeTask = Execute(data);
+        _activeTask = Execute(data).DoNotThrow();
     }
 
     /// <summary>
-    /// The delay after the action keeps the next run at least dueTime after this one ends.
+    /// The delay after the action keeps the next run at least dueTime after this one ends. A
+    /// failed run is logged, so it does not stop the runs after it.
     /// </summary>
     private async Task Execute(T data)
     {

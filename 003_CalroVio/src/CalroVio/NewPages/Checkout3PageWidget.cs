@@ -25,8 +25,8 @@ internal class Checkout3PageWidget : DefaultPageWidgetBase
         : base(imageRepository, platformInfo)
     {
         _imageRepository = imageRepository;
-        // platformInfo defaults to null, but it is dereferenced here, so callers must supply it.
-        var topPadding = (float) platformInfo.SafeAreaInsetsTop;
+        // platformInfo defaults to null, which leaves no top padding.
+        var topPadding = (float) (platformInfo?.SafeAreaInsetsTop ?? 0);
         // Check and PayPal are mutually exclusive. _isCheck always mirrors the negation of
         // _isPayPal.
         _isPayPal.Subscribe(it => _isCheck.Value = !it);

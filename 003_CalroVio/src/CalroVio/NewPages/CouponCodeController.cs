@@ -109,7 +109,7 @@ internal class CouponCodeController
             var minPriceDetails = (MinCartPriceDetails)null;
 
             // Snapshots the source and cart first; if either changes while the server call runs,
-            // the result is discarded and null is returned.
+            // the result or error is discarded and null is returned.
             async Task<CouponInfo> CheckCoupon()
             {
                 var localMinPriceDetails = minPriceDetails;
@@ -184,6 +184,11 @@ internal class CouponCodeController
                 }
                 catch (Exception ex)
                 {
+                    if (localSource != source || localMinPriceDetails != minPriceDetails)
+                    {
+                        return null;
+                    }
+
                     // The exception message is shown as the coupon error text.
                     var result = CouponInfo.FromCode(localMinPriceDetails, code, applied, ex.Message);
                     obs.OnNext(result);

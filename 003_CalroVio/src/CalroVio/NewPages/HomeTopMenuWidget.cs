@@ -133,6 +133,7 @@ internal class HomeTopMenuWidget : TopMenuBaseWidget
 
 			if (!animated)
 			{
+				Tasks.DeleteCts(ref _ctsAnimation);
 				_cartFull.Constraints.Width = toWidth;
 				Layout();
 			}

@@ -65,6 +65,11 @@ internal class MyOrdersPageController : DefaultPageControllerBase
             var filterText = _page.FilterText.Value;
             var filterStatus = _page.FilterStatus.Value;
             var result = await MisalioApi.GetOrdersAsync(_sessionManager.CurrentSession, 1, PerPage, filterText, filterStatus);
+            // The filter changed meanwhile; the load it started shows its orders.
+            if (filterText != _page.FilterText.Value || filterStatus != _page.FilterStatus.Value)
+            {
+                return;
+            }
             // One slot per server page. Slot 0 holds the first result and null marks pages not yet
             // loaded. With 0 total pages the array is empty and no "Show more" appears.
             _orderPages = new PayloadData[result.pagination.total_pages];
@@ -89,13 +94,19 @@ internal class MyOrdersPageController : DefaultPageControllerBase
             var filterText = _page.FilterText.Value;
             var filterStatus = _page.FilterStatus.Value;
             // The next page to fetch is the first null slot. Slot i maps to API page i+1.
-            var page = _orderPages.IndexOf(it => it == null);
+            var orderPages = _orderPages;
+            var page = orderPages.IndexOf(it => it == null);
             if (page == -1)
             {
                 return;
             }
             
             var result = await MisalioApi.GetOrdersAsync(_sessionManager.CurrentSession, page + 1, PerPage, filterText, filterStatus);
+            // A filter change meanwhile replaced the pages, so this page belongs to no list.
+            if (orderPages != _orderPages)
+            {
+                return;
+            }
             _orderPages[page] = result;
             UpdateOrders();
         }

@@ -202,7 +202,7 @@ internal class UniversalInputBuilder
                 Spacing = 10,
                 Widgets = (input, arrowDownImage)
             };
-            arrowGrid.Gestures.Add(new DefaultButtonGesture(arrowGrid));
+            arrowGrid.Gestures.Add(new DefaultButtonGesture(arrowGrid) { Click = _arrowAction });
             withTouch = arrowGrid;
         }
         else if (_rightAction.Action != null)

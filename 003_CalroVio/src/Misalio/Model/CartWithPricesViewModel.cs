@@ -41,12 +41,12 @@ namespace Misalio.Model
         }
 
         /// <summary>
-        /// async void as an event handler, so an exception thrown by the refresh is not seen by the
-        /// caller.
+        /// async void as an event handler, so an exception thrown by the refresh is logged here
+        /// and not seen by the caller.
         /// </summary>
         private async void StartRefreshOffers()
         {
-            await RefreshOffersAsync();
+            await Utils.TaskExtensions.DoNotThrow(RefreshOffersAsync());
         }
 
         public Utils.DollarPrice GetTotalOffer()
@@ -167,6 +167,7 @@ namespace Misalio.Model
                 {
                     condition = ConditionTypes.VeryGood;
                     offerQuantity = veryGoodOffer.Quantity;
+                    offerCartState = veryGoodOffer.CartState;
                     offerPrice = veryGoodOffer.Price;
                     offerNextPriceAvailable = veryGoodOffer.NextPriceAvailable;
                 }

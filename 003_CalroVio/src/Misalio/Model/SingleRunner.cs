@@ -26,8 +26,11 @@ namespace Misalio.Model
                 // While a run is in flight its task is returned, so func is not called again.
                 if (_currentTask != null)
                     return _currentTask;
-                _currentTask = CreateTaskAsync();
-                return _currentTask;
+                // A run that finished at once has already cleared the field, so it is not kept.
+                var task = CreateTaskAsync();
+                if (!task.IsCompleted)
+                    _currentTask = task;
+                return task;
             }
         }
 
