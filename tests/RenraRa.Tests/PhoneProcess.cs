@@ -97,8 +97,7 @@ public sealed class PhoneProcess : IAsyncDisposable
     /// </summary>
     public PhoneProcess Restart()
     {
-        _phone.StandardInput.WriteLine("quit");
-        _phone.WaitForExit(10000);
+        QuitPhone();
         return new PhoneProcess(_server, BaseUrl, _data);
     }
 
@@ -170,13 +169,18 @@ public sealed class PhoneProcess : IAsyncDisposable
 
     private static string FindRoot(string dir) => File.Exists(Path.Combine(dir, "RenraRa.slnx")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar))!);
 
-    private async Task QuitAsync()
+    private void QuitPhone()
     {
         _phone.StandardInput.WriteLine("quit");
         if (!_phone.WaitForExit(10000))
         {
             _phone.Kill(true);
         }
+    }
+
+    private async Task QuitAsync()
+    {
+        QuitPhone();
         await _server.DisposeAsync();
     }
 
