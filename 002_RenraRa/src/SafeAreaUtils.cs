@@ -26,8 +26,6 @@ namespace RenraRa
                 var density = Application.Context.Resources.DisplayMetrics.Density;
                 var insetsBars = insets.SystemWindowInsets;
                 var insetsIme = insets.GetInsets(WindowInsetsCompat.Type.Ime());
-                var insetsBarss = insets!.GetInsets(WindowInsetsCompat.Type.NavigationBars());
-                var insetsGesture = insets!.GetInsets(WindowInsetsCompat.Type.SystemGestures());
 
                 // While the keyboard is open, padding the decor view by its height lifts the
                 // content above it, and the bottom safe area is zeroed so the bar inset is not
