@@ -77,8 +77,7 @@ namespace Utils
         /// </summary>
         public static void DeleteCts(ref CancellationTokenSource cts)
         {
-            var newSource = (CancellationTokenSource)null; // apply NULL with cancel
-            var prevSource = Interlocked.Exchange(ref cts, newSource);
+            var prevSource = Interlocked.Exchange(ref cts, null); // apply NULL with cancel
             if (prevSource != null)
             {
                 prevSource.Cancel();
@@ -92,7 +91,7 @@ namespace Utils
         /// </summary>
         public static IDisposable UsingToken(out CancellationToken token)
         {
-            var cts = (CancellationTokenSource)null;
+            CancellationTokenSource cts = null;
             token = NewCts(ref cts).Token;
             return Actions.Using(() => DeleteCts(ref cts));
         }
