@@ -112,7 +112,7 @@ public class BookInfoService : IBookInfoService
     /// </summary>
     public async void Start(CancellationToken token)
     {
-        var tmp = new List<IGetBookInfoRequest>();
+        var newRequests = new List<IGetBookInfoRequest>();
         try
         {
             while (!token.IsCancellationRequested)
@@ -120,7 +120,7 @@ public class BookInfoService : IBookInfoService
                 // Checks every 10 seconds and refreshes levels whose response is older than 5
                 // minutes.
                 await Task.Delay(10000, token);
-                await RefreshPricesInternalAsync(tmp, DateTime.Now.AddMinutes(-5));
+                await RefreshPricesInternalAsync(newRequests, DateTime.Now.AddMinutes(-5));
             }
         }
         catch (TaskCanceledException)
@@ -138,7 +138,7 @@ public class BookInfoService : IBookInfoService
         await RefreshPricesInternalAsync(new List<IGetBookInfoRequest>(), DateTime.Now.AddMinutes(-1));
     }
 
-    private async Task RefreshPricesInternalAsync(ICollection<IGetBookInfoRequest> tmp, DateTime expire)
+    private async Task RefreshPricesInternalAsync(ICollection<IGetBookInfoRequest> newRequests, DateTime expire)
     {
         // Distinct removes lists reachable under several keys after LinkReqList, so each list is
         // refreshed once.
@@ -155,23 +155,23 @@ public class BookInfoService : IBookInfoService
                 {
                     var newReq = _misalioApiService.CreateGetBookInfo(req.ResponseISBN13, level, req.FirstInCart);
                     newReq.SendAsync();
-                    tmp.Add(newReq);
+                    newRequests.Add(newReq);
                 }
             }
         }
 
-        if (tmp.Count == 0)
+        if (newRequests.Count == 0)
         {
             return;
         }
 
         // New requests were started without awaiting; all must finish before replacing levels.
-        await Task.WhenAll(tmp.Select(it => it.WaitAsync()));
-        foreach (var it in tmp)
+        await Task.WhenAll(newRequests.Select(it => it.WaitAsync()));
+        foreach (var it in newRequests)
         {
             SaveReq(it);
         }
-        tmp.Clear();
+        newRequests.Clear();
     }
 
     private async Task<IReadOnlyList<IGetBookInfoRequest>> ValidateAsync(ISBN13 isbn, int quantity, bool firstInCart)
@@ -194,7 +194,6 @@ public class BookInfoService : IBookInfoService
                 list.Add(req);
                 {
                     await req.SendAsync();
-                    var error = req.ErrorOrNull;
                 }
                 LinkReqList(req.BookDescription.ISBN13, firstInCart, list);
             }
