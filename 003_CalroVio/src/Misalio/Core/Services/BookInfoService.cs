@@ -78,7 +78,7 @@ namespace Misalio.Core.Services {
 
 			// For cart state 0 the regular count sent is one less than the sum from the cart, so
 			// at least one regular item in the cart is left out of the count.
-			if (key.CartState.Value == 0) {
+			if (key.CartState.Value == CartStateRequest.CartStateRegularValue) {
 				cartStateRequest = new(
 						cartStateRequest.CartState,
 						cartStateRequest.Low,
@@ -94,9 +94,9 @@ namespace Misalio.Core.Services {
 		/// </summary>
 		private CartStateRequest MakeCartStateReq(CartStateSave cartStateSave) {
 			return new CartStateRequest(cartStateSave.Value,
-						_cart.Items.Where(it => it.CartState.Value == 1)
+						_cart.Items.Where(it => it.CartState.Value == CartStateRequest.CartStateLowValue)
 							.Sum(it => it.Quantity),
-						_cart.Items.Where(it => it.CartState.Value == 0)
+						_cart.Items.Where(it => it.CartState.Value == CartStateRequest.CartStateRegularValue)
 							.Sum(it => it.Quantity));
 		}
 
