@@ -54,7 +54,7 @@ internal class AutocompleteAddressController
                     .Subscribe(
                         async it =>
                         {
-                            var (input, c) = it;
+                            var (input, country) = it;
                             lastInput = input;
                             if (input == null || input.Length < 3)
                             {
@@ -62,7 +62,7 @@ internal class AutocompleteAddressController
                                 return;
                             }
 
-                            var countryCode = CountryCodes.GetCodeOrUSA(c);
+                            var countryCode = CountryCodes.GetCodeOrUSA(country);
                             try
                             {
                                 var payloads = await MisalioApi.GetAddressAutocompleteAsync(session, input, countryCode);
