@@ -398,13 +398,13 @@ namespace Misalio
         public static readonly IReadOnlyList<string> AllNames = All.Values.ToList();
 
         /// <summary>
-        /// Despite the parameter name, this matches on the province name and returns its code.
+        /// Matches on the province name and returns its code.
         /// </summary>
-        internal static string GetCode(string code)
+        internal static string GetCode(string name)
         {
             return StateCodes.Find(
                 All,
-                code,
+                name,
                 (p) => p.Key,
                 (p) => p.Value);
         }
