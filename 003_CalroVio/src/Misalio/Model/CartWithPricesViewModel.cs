@@ -200,4 +200,3 @@ namespace Misalio.Model
         }
     }
 }
-#nullable restore
