@@ -16,7 +16,7 @@ internal class CheckboxImageWidget : OverflowWidget
     public (float, float) ImageSize
     {
         get => ((float, float))_image.IconSize;
-        set => _image.IconSize = (Vector2)value;
+        set => _image.IconSize = value;
     }
 
     public IImage TrueImage

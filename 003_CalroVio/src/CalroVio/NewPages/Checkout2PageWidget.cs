@@ -39,7 +39,7 @@ namespace CalroVio.NewPages
 
             var backgrounLayout = new BorderWidget
             {
-                FillColor = ((byte)255, (byte)255, (byte)255)
+                FillColor = (255, 255, 255)
             };
 
             var topMenu = new DefaultWhiteTopMenuWidget(imageRepository, statusPaddingTop)

@@ -15,7 +15,7 @@ internal class ConditionGuidelinePopupWidget : OverflowWidget
     /// <summary>
     /// Shared by the card fill and both triangles so the pointer blends into the card.
     /// </summary>
-    private static readonly RgbaColor BackgroundColor = (RgbaColor)0x333333FFu;
+    private static readonly RgbaColor BackgroundColor = 0x333333FFu;
 
     public readonly BindableCallback OpenGuidelineCommand = new();
 

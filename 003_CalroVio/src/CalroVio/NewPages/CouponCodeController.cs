@@ -67,7 +67,7 @@ internal class CouponCodeController
         }
     }
 
-    private readonly BehaviorSubject<CouponSourceInfo> _couponSourceInfo = new((CouponSourceInfo)null);
+    private readonly BehaviorSubject<CouponSourceInfo> _couponSourceInfo = new(null);
 
     public CouponCodeController(
         MisalioServicesContainer servicesContainer,
@@ -89,7 +89,7 @@ internal class CouponCodeController
         _couponSourceInfo
             .Subscribe(it =>
             {
-                lost?.Completion?.TrySetResult((CouponInfo)null);
+                lost?.Completion?.TrySetResult(null);
                 lost = it;
             });
     }
