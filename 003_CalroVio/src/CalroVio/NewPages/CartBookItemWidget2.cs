@@ -75,7 +75,7 @@ class CartBookItemWidget2 : VerticalStackBorderWidget
             Text = "ISBN-13: ",
             HorizontalTextAlignment = TextAlignment.Start,
             FontSize = 14,
-            TextColor = (0, 0, 0, 102),
+            TextColor = ImageRepository.ColorBlackText40,
         };
         // Label and value hug their text so the ISBN value sits right after its prefix.
         isbnLabel.AutoHug();
@@ -83,7 +83,7 @@ class CartBookItemWidget2 : VerticalStackBorderWidget
         {
             HorizontalTextAlignment = TextAlignment.Start,
             FontSize = 14,
-            TextColor = (0, 0, 0, 204)
+            TextColor = ImageRepository.ColorBlackText80
         };
         _isbn.AutoHug();
         var isbnWithLabel = new HorizontalStackWidget

@@ -51,7 +51,7 @@ namespace CalroVio.NewPages
 
             _title = new TextWidget
             {
-                TextColor = 204u,
+                TextColor = ImageRepository.ColorBlackText80,
                 FontSize = 17,
                 Font = imageRepository.OpenSans600,
                 Constraints =
