@@ -99,8 +99,7 @@ class CartProgressBarWidget : OverflowWidget
             // Stays below 1 here because price < minPrice. For example, $15 of a $20 minimum gives
             // 0.75 and "$5.00 left".
             value = price.TotalDollars / minPrice.TotalDollars;
-            var q = minPrice - price;
-            _progressText1.Text = q.ToUsdString();
+            _progressText1.Text = (minPrice - price).ToUsdString();
             _progressText2.Text = " left to check out";
         }
 

@@ -181,15 +181,13 @@ internal class DebugPageWidget : DefaultPageWidgetBase
 
     private static ButtonWidget SecondaryButton(string title, Action action)
     {
-        var button = new ButtonWidget
+        return new ButtonWidget
         {
             StyleId = "Secondary",
             Text = title,
             Constraints = { Height = 46 },
             ClickAction = action.Invoke
         };
-
-        return button;
     }
 
     private static AWidget HeadertItem(string text)

@@ -49,8 +49,6 @@ namespace CalroVio.NewPages
                     widgets.Add(new BorderWidget { FillColor = 0xEEEEEEff, Height = 1 });
                 }
 
-                // Each button keeps its own copy of the item for its callback.
-                var arg = item;
                 var b = new ButtonWidget
                 {
                     Padding = (10, 0),
@@ -60,7 +58,7 @@ namespace CalroVio.NewPages
                 };
                 b.Command.Add(() =>
                 {
-                    Command?.Invoke(arg);
+                    Command?.Invoke(item);
                 });
 
                 widgets.Add(b);
