@@ -224,7 +224,7 @@ internal class Checkout3PageController : DefaultPageControllerBase
                 List<SubmitV2Request.Product> products = [];
                 foreach (var it in _cartWithPrices.Items)
                 {
-                    SubmitV2Request.Product submitV2Request = new()
+                    SubmitV2Request.Product product = new()
                     {
                         edition = MisalioApi.GetApiEdition(EditionTypes.Regular),
                         condition = MisalioApi.GetApiCondition(it.Condition),
@@ -232,7 +232,7 @@ internal class Checkout3PageController : DefaultPageControllerBase
                         qty = it.Quantity,
                         cartstate = it.CartState.Value,
                     };
-                    products.Add(submitV2Request);
+                    products.Add(product);
                 }
 
                 SubmitResponse.Result.Payload result = await MisalioApi.SubmitV2(new()
@@ -283,9 +283,9 @@ internal class Checkout3PageController : DefaultPageControllerBase
     {
         try
         {
-            var notification = _servicesContainer.Notifications.NotificationReactions.Any(it =>
+            var notificationsAllowed = _servicesContainer.Notifications.NotificationReactions.Any(it =>
                 it.Reaction == ReactionEnum.AllowNotifications);
-            _eventTracker.TrackSellBooksPressed(notification, bonusId.IsNotEmpty(), _cartFullDetailsController.BonusSource);
+            _eventTracker.TrackSellBooksPressed(notificationsAllowed, bonusId.IsNotEmpty(), _cartFullDetailsController.BonusSource);
         }
         catch (Exception e)
         {

@@ -320,7 +320,7 @@ internal class Checkout3PageWidget : DefaultPageWidgetBase
 
         GradientWidget gradientWidget = new();
 
-        VerticalGridWidget mainFormOverflowWidget = new()
+        VerticalGridWidget mainFormGridWidget = new()
         {
             Widgets =
             {
@@ -333,7 +333,7 @@ internal class Checkout3PageWidget : DefaultPageWidgetBase
         Widgets = new WidgetCollection
         {
             whiteRegion,
-            mainFormOverflowWidget,
+            mainFormGridWidget,
             _loading,
             _noInternet
         };

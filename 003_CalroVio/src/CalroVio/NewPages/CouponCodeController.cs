@@ -161,16 +161,16 @@ internal class CouponCodeController
                         obs.OnNext(_lastCouponInfo);
                     }
 
-                    var r = await MisalioApi.CheckPromo(code, session.userId, totalPrice.TotalDollars, itemsCount);
+                    var promo = await MisalioApi.CheckPromo(code, session.userId, totalPrice.TotalDollars, itemsCount);
                     if (localSource != source || localMinPriceDetails != minPriceDetails)
                     {
                         return null;
                     }
 
-                    var bonusAmount = DollarPrice.FromDollars(r.bonusAmount);
+                    var bonusAmount = DollarPrice.FromDollars(promo.bonusAmount);
                     var couponInfo = new CouponInfo(
                         localMinPriceDetails,
-                        r.bonusId,
+                        promo.bonusId,
                         code,
                         bonusAmount,
                         totalPrice,

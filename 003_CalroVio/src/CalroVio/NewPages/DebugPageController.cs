@@ -74,18 +74,18 @@ internal class DebugPageWidget : DefaultPageWidgetBase
         var imageRepository = servicesContainer.ImageRepository;
         var safeArea = (float)servicesContainer.PlatformInfo.SafeAreaInsetsTop;
         
-        var _background = new BorderWidget
+        var background = new BorderWidget
         {
             FillColor = (244, 244, 244),
         };
 
-        var _menu = new DefaultWhiteTopMenuWidget(imageRepository, safeArea)
+        var menu = new DefaultWhiteTopMenuWidget(imageRepository, safeArea)
         {
             Title = "Debug",
             BackArrowAction = () => { Listener?.Back(); }
         };
 
-        var _rateApp = SecondaryButton("SEND TEST REMINDER", () => SendTestReminder());
+        var sendTestReminder = SecondaryButton("SEND TEST REMINDER", () => SendTestReminder());
 
         var showScannerAnnotationCheckbox = new CheckboxImageWidget
         {
@@ -104,13 +104,13 @@ internal class DebugPageWidget : DefaultPageWidgetBase
             HorizontalTextAlignment = TextAlignment.Left
         };
 
-        var _showCannerAnnotation = new HorizontalGridWidget
+        var showScannerAnnotation = new HorizontalGridWidget
         {
             Spacing = 8,
             Widgets = (showScannerAnnotationCheckbox, showScannerAnnotationText),
             Constraints = { Height = 32 }
         };
-        _showCannerAnnotation.Gestures.Add(new DefaultButtonGesture(_showCannerAnnotation)
+        showScannerAnnotation.Gestures.Add(new DefaultButtonGesture(showScannerAnnotation)
         {
             Click = () =>
             {
@@ -121,33 +121,33 @@ internal class DebugPageWidget : DefaultPageWidgetBase
             }
         });
 
-        var _fillCart = SecondaryButton("Fill Cart", () => OnFillCart(servicesContainer));
+        var fillCart = SecondaryButton("Fill Cart", () => OnFillCart(servicesContainer));
         
-        var _stack = new VerticalStackWidget
+        var stack = new VerticalStackWidget
         {
             Padding = 15,
             Spacing = 15,
-            Widgets = (_rateApp, _showCannerAnnotation, _fillCart),
+            Widgets = (sendTestReminder, showScannerAnnotation, fillCart),
             Gestures = { new UnfocusGesture(UnfocusAll) }
         };
 
-        var _scroll = new ScrollWidget { Content = _stack };
+        var scroll = new ScrollWidget { Content = stack };
         
-        var _content = new VerticalGridWidget
+        var content = new VerticalGridWidget
         {
-            Widgets = (_menu, _scroll)
+            Widgets = (menu, scroll)
         };        
 
         // Each loader appends to the stack's current list, so this call order is the on-screen
         // section order.
-        LoadRateApp(servicesContainer, _stack);
-        LoadNotifications(servicesContainer, _stack);
-        LoadDeeplinks(servicesContainer, _stack);
-        LoadAfk(affilateInitialFeature, servicesContainer, _stack);
-        LoadIntents(servicesContainer, _stack);
+        LoadRateApp(servicesContainer, stack);
+        LoadNotifications(servicesContainer, stack);
+        LoadDeeplinks(servicesContainer, stack);
+        LoadAfk(affilateInitialFeature, servicesContainer, stack);
+        LoadIntents(servicesContainer, stack);
 
         // _loading and _noInternet come from the base page and are layered above the content.
-        Widgets = (_background, _content, _loading, _noInternet);
+        Widgets = (background, content, _loading, _noInternet);
     }
 
     void OnFillCart(MisalioServicesContainer servicesContainer)
@@ -221,9 +221,9 @@ internal class DebugPageWidget : DefaultPageWidgetBase
         {
             widgets.Add(TextItem($"reaction: {reaction}"));
         }
-        foreach (var reaction in servicesContainer.Notifications.ScheduledLocalNotifications)
+        foreach (var notification in servicesContainer.Notifications.ScheduledLocalNotifications)
         {
-            widgets.Add(TextItem($"scheduled: {reaction}"));
+            widgets.Add(TextItem($"scheduled: {notification}"));
         }      
         stack.Widgets = widgets.ToImmutableList();
     }
@@ -254,9 +254,9 @@ internal class DebugPageWidget : DefaultPageWidgetBase
     {
         var widgets = new List<AWidget>(stack.Widgets);
         widgets.Add(HeadertItem("log"));
-        foreach (var link in servicesContainer.AppLifecycle.DebugLog)
+        foreach (var line in servicesContainer.AppLifecycle.DebugLog)
         {
-            widgets.Add(TextItem("log: " + link));
+            widgets.Add(TextItem("log: " + line));
         }
         stack.Widgets = widgets.ToImmutableList();
     }

@@ -49,19 +49,19 @@ namespace CalroVio.NewPages
                     widgets.Add(new BorderWidget { FillColor = 0xEEEEEEff, Height = 1 });
                 }
 
-                var b = new ButtonWidget
+                var button = new ButtonWidget
                 {
                     Padding = (10, 0),
                     Text = item.ToDisplayString(),
                     Constraints = { Height = 30 },
                     HorizontalTextAlignment = TextAlignment.Begin,
                 };
-                b.Command.Add(() =>
+                button.Command.Add(() =>
                 {
                     Command?.Invoke(item);
                 });
 
-                widgets.Add(b);
+                widgets.Add(button);
             }
             _host.Widgets = widgets.ToImmutableList();
             // A negative Bottom pushes the list fully below the parent's bottom edge by its own
