@@ -21,7 +21,7 @@ internal class HomeTopMenuWidget : TopMenuBaseWidget
 	/// <summary>
 	/// 44 + 43 = 87; the safe-area top inset is added on top of this when the height is set.
 	/// </summary>
-	public const float ContentHeight = Line1Height + 43; // just the widget wo safe area
+	public const float ContentHeight = Line1Height + Line2Height; // just the widget wo safe area
 
 	private readonly ImageRepository _imageRepository;
 
@@ -81,12 +81,12 @@ internal class HomeTopMenuWidget : TopMenuBaseWidget
 
 		_cartFull = new OverflowWidget { Visible = false, Widgets = { buttonBlue, imageCart, _price, _red, _count }, Constraints = { Size = (31, 31), Right = 11, Bottom = 8 } };
 
-		var line2 = new OverflowWidget { Widgets = { textScanner, imageFlash, _cartEmpty, _cartFull }, Constraints = { Height = 44, Bottom = Line2Height } };
+		var line1 = new OverflowWidget { Widgets = { textScanner, imageFlash, _cartEmpty, _cartFull }, Constraints = { Height = Line1Height, Bottom = Line2Height } };
 
 		_progressBar = new CartProgressBarWidget(imageRepository) { Constraints = { Height = Line2Height, Bottom = 0 } };
 
 		Constraints.Top = 0;
-		Widgets = [background, line2, _progressBar];
+		Widgets = [background, line1, _progressBar];
 
 		this.SubscribeToValue(SafeAreaValue, area =>
 		{
