@@ -14,7 +14,7 @@ namespace CalroVio.NewPages
             var nameWidget = new TextWidget
             {
                 Text = name,
-                TextColor = (RgbaColor)0x999999FFu,
+                TextColor = 0x999999FFu,
                 FontSize = 14,
                 HorizontalTextAlignment = TextAlignment.Near
             };

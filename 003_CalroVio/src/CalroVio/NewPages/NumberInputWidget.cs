@@ -51,7 +51,7 @@ internal class NumberInputWidget : OverflowWidget
     {
         var frame = new BorderWidget
         {
-            StrokeColor = (RgbaColor)0xF2F2F2FFu,
+            StrokeColor = 0xF2F2F2FFu,
             StrokeThickness = 2,
             Radius = 4
         };
@@ -89,7 +89,7 @@ internal class NumberInputWidget : OverflowWidget
         // their edges meet the frame.
         var lightFrame = new BorderWidget
         {
-            FillColor = (RgbaColor)0xF2F2F2FFu,
+            FillColor = 0xF2F2F2FFu,
             Constraints =
             {
                 LeftRight = 46
@@ -144,13 +144,13 @@ internal class NumberInputWidget : OverflowWidget
         _canIncreaseValue.Subscribe((yes) =>
         {
             increaseButton.TextColor = yes ? ImageRepository.ColorBlueMain : ImageRepository.ColorBlackText40;
-            increaseButton.BorderFillColor = yes ? ImageRepository.ColorBlue_f2f5fa : (RgbaColor)0xF2F2F2FFu;
+            increaseButton.BorderFillColor = yes ? ImageRepository.ColorBlue_f2f5fa : 0xF2F2F2FFu;
         });
 
         _canDecreaseValue.Subscribe((yes) =>
         {
             decreaseButton.TextColor = yes ? ImageRepository.ColorBlueMain : ImageRepository.ColorBlackText40;
-            decreaseButton.BorderFillColor = yes ? ImageRepository.ColorBlue_f2f5fa : (RgbaColor)0xF2F2F2FFu;
+            decreaseButton.BorderFillColor = yes ? ImageRepository.ColorBlue_f2f5fa : 0xF2F2F2FFu;
         });
     }
 

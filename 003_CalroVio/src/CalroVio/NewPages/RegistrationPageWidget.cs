@@ -57,7 +57,7 @@ namespace CalroVio.NewPages
             var customLabel = new TextWidget
             {
                 Text = "Last step to earn ",
-                TextColor = (RgbaColor)0x333333FFu,
+                TextColor = 0x333333FFu,
                 FontSize = 17,
                 Font = imageRepository.OpenSans400,
             };
@@ -66,7 +66,7 @@ namespace CalroVio.NewPages
             _customPrice = new TextWidget
             {
                 Text = "",
-                TextColor = (RgbaColor)0x333333FFu,
+                TextColor = 0x333333FFu,
                 FontSize = 17,
                 Font = imageRepository.OpenSans600,
             };
