@@ -134,10 +134,10 @@ internal class MyOrdersItemWidget : OverflowWidget
     /// </summary>
     private static (RgbaColor BorderWidgetColor, RgbaColor StatusColor) GetColorsFor(OrderData order) => order.statusV2 switch
     {
-        "101" => new ValueTuple<RgbaColor, RgbaColor>(Orange, Orange),
-        "102" or "7" => new ValueTuple<RgbaColor, RgbaColor>(Red, Red),
-        "5" => new ValueTuple<RgbaColor, RgbaColor>(Green, Green),
-        _ => new ValueTuple<RgbaColor, RgbaColor>(Black, Black)
+        "101" => (Orange, Orange),
+        "102" or "7" => (Red, Red),
+        "5" => (Green, Green),
+        _ => (Black, Black)
     };
 
     /// <summary>
