@@ -50,8 +50,8 @@ internal class MyOrdersPageController : DefaultPageControllerBase
 
         // Typing is debounced by 1.5 s before the list reloads, while a status change reloads at
         // once.
-        using var _1 = _page.FilterText.SubscribeToChanges(_throttler.Next);
-        using var _2 = _page.FilterStatus.SubscribeToChanges(OnFilterStatusChanged);
+        using var textSubscription = _page.FilterText.SubscribeToChanges(_throttler.Next);
+        using var statusSubscription = _page.FilterStatus.SubscribeToChanges(OnFilterStatusChanged);
         
         await reviewPresenter.PresentAsync();
         // The page stays open until the state is completed by close, back, or opening an order.
@@ -88,7 +88,7 @@ internal class MyOrdersPageController : DefaultPageControllerBase
 
     internal async Task LoadMoreOrdersAsync()
     {
-        using var _1 = LoadingUsing();
+        using var loading = LoadingUsing();
         try
         {      
             var filterText = _page.FilterText.Value;
