@@ -67,7 +67,7 @@ namespace CalroVio.NewPages
                 LabelText = "Quantity",
                 ValueText = item.Quantity.ToString(),
             };
-            var kv4 = new TextWidget
+            var wearText = new TextWidget
             {
                 Text = item.IsSignificantWear ? "Significant wear" : "",
                 HorizontalTextAlignment = TextAlignment.Begin,
@@ -76,7 +76,7 @@ namespace CalroVio.NewPages
             };
             var conditionWidget = new VerticalGridWidget
             {
-                Widgets = { kv3, kv4 }
+                Widgets = { kv3, wearText }
             };
             var content = new VerticalGridWidget
             {

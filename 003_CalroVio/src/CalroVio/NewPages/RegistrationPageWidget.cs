@@ -95,7 +95,7 @@ namespace CalroVio.NewPages
                 }
             };
 
-            var signInLabel = new TextWidget
+            var registerLabel = new TextWidget
             {
                 Text = "Register to MisaLio",
                 TextColor = ImageRepository.ColorBlackText80,
@@ -198,7 +198,7 @@ namespace CalroVio.NewPages
                 Padding = 15.0f,
                 Widgets = (
                     logo,
-                    signInLabel,
+                    registerLabel,
                     alreadyHaveAccountStack,
                     (
                         _email1,
