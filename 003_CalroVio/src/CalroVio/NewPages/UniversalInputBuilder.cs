@@ -97,16 +97,16 @@ internal class UniversalInputBuilder
             .WithEditableInput()
             .WithRightAction("Show", () =>
             {
-                var _this = _result!;
-                if (_this.InputType == TextInputWidget.InputTypes.Text)
+                var widget = _result!;
+                if (widget.InputType == TextInputWidget.InputTypes.Text)
                 {
-                    _this.InputType = TextInputWidget.InputTypes.TextPassword;
-                    _this.RightActionText = "Show";
+                    widget.InputType = TextInputWidget.InputTypes.TextPassword;
+                    widget.RightActionText = "Show";
                 }
                 else
                 {
-                    _this.InputType = TextInputWidget.InputTypes.Text;
-                    _this.RightActionText = "Hide";
+                    widget.InputType = TextInputWidget.InputTypes.Text;
+                    widget.RightActionText = "Hide";
                 }
             });
     }
@@ -141,7 +141,7 @@ internal class UniversalInputBuilder
         }
         else
         {
-            var _text = new TextWidget
+            var text = new TextWidget
             {
                 Id = "ReadOnlyInput",
                 TextColor = ColorBlackText80,
@@ -155,13 +155,13 @@ internal class UniversalInputBuilder
             // setText is given a non-empty value.
             if (string.IsNullOrEmpty(_hintText))
             {
-                getText = () => _text.Text;
-                setText = s => _text.Text = s;
-                input = _text;
+                getText = () => text.Text;
+                setText = s => text.Text = s;
+                input = text;
             }
             else
             {
-                var _hint = new TextWidget
+                var hint = new TextWidget
                 {
                     Text = _hintText,
                     TextColor = ColorBlackText40,
@@ -171,18 +171,18 @@ internal class UniversalInputBuilder
                     Ellipsize = true
                 };
 
-                getText = () => _text.Text;
+                getText = () => text.Text;
                 setText = s =>
                 {
-                    _text.Text = s;
+                    text.Text = s;
                     // The hint is only updated through setText, so it stays visible until the
                     // first assignment.
-                    _hint.Visible = string.IsNullOrEmpty(s);
+                    hint.Visible = string.IsNullOrEmpty(s);
                 };
                 
                 input = new OverflowWidget
                 {
-                    Widgets = (_hint, _text)
+                    Widgets = (hint, text)
                 };
             }
         }

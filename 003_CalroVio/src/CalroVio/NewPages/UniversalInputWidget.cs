@@ -85,7 +85,7 @@ internal class UniversalInputWidget : OverflowWidget
     /// </summary>
     public void SetTextColor(RgbaColor color)
     {
-        var _text = WidgetUtils.FindById<TextWidget>(this, "ReadOnlyInput");
-        if (_text != null) _text.TextColor = color;
+        var text = WidgetUtils.FindById<TextWidget>(this, "ReadOnlyInput");
+        if (text != null) text.TextColor = color;
     }
 }
