@@ -28,8 +28,8 @@ internal class MinPriceController
     public MinPriceController(MisalioServicesContainer servicesContainer)
     {
         _cartWithPrices = servicesContainer.CartWithPrices;
-        _details = _minPrice.CombineLatest(_totalOffer, (a, b) 
-            => new MinCartPriceDetails(a, b.itemPrice, b.itemsCount, MaxBooks));
+        _details = _minPrice.CombineLatest(_totalOffer, (minPrice, totalOffer) 
+            => new MinCartPriceDetails(minPrice, totalOffer.itemPrice, totalOffer.itemsCount, MaxBooks));
 
         _cartWithPrices.ObserveItems().Subscribe(items =>
         {
