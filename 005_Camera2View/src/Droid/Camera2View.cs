@@ -60,7 +60,7 @@ public class Camera2View : FrameLayout, TextureView.ISurfaceTextureListener
     {
         Console.WriteLine($"### {nameof(Camera2View)} | ctor");
         SetBackgroundColor(new Color(130, 130, 136));
-        _cameraManager = (CameraManager)Context.GetSystemService("camera")!;
+        _cameraManager = (CameraManager)Context.GetSystemService(Context.CameraService)!;
 
         _defaultCameraInfo = new CameraInfo(_cameraManager);
 
@@ -133,12 +133,12 @@ public class Camera2View : FrameLayout, TextureView.ISurfaceTextureListener
         // error, none is reopened, which stops an endless reopen loop.
         if (_connectedCameraModel == null || _connectedCameraModel.Closed)
         {
-            var lastC = _connectedCameraModel;
+            var lastModel = _connectedCameraModel;
             ConnectedCameraModel.UnsubscribeAndClose(ref _connectedCameraModel, Update);
 
-            if (lastC != null && lastC.Error != null)
+            if (lastModel != null && lastModel.Error != null)
             {
-                Console.WriteLine($"### c.Error({lastC.Error})");
+                Console.WriteLine($"### c.Error({lastModel.Error})");
                 return;
             }
 
@@ -244,19 +244,19 @@ public class Camera2View : FrameLayout, TextureView.ISurfaceTextureListener
 
         try
         {
-            DetectorViewResult? d = null;
+            DetectorViewResult? detectorViewResult = null;
             // Frames that arrive while one is still being analysed are dropped, not queued. The
             // finally block still closes them, so the reader's buffers are not used up.
             if (!_processing)
             {
                 _processing = true;
 
-                d = await Task.Run(() =>
+                detectorViewResult = await Task.Run(() =>
                 {
                     return Processing(image);
                 });
 
-                await RaiseFrameReadyAsync(d);
+                await RaiseFrameReadyAsync(detectorViewResult);
 
                 // This line is skipped if detection or the main-thread post throws. _processing
                 // then stays true and every later frame is dropped.
@@ -279,30 +279,30 @@ public class Camera2View : FrameLayout, TextureView.ISurfaceTextureListener
             // frame turned upright, and its corner points are in that rotated space.
             var inputImage = InputImage.FromMediaImage(image, _defaultCameraInfo.Rotation);
 
-            Android.Gms.Tasks.Task? barcods = null;
-            Android.Gms.Tasks.Task? text = null;
+            Android.Gms.Tasks.Task? barcodeTask = null;
+            Android.Gms.Tasks.Task? textTask = null;
             switch (_mode)
             {
                 case Camera2ViewMode.BarcodeOnly:
-                    barcods = _barcodeDetector.Process(inputImage);
+                    barcodeTask = _barcodeDetector.Process(inputImage);
                     break;
                 case Camera2ViewMode.TextOnly:
-                    text = _textDetector.Process(inputImage);
+                    textTask = _textDetector.Process(inputImage);
                     break;
                 case Camera2ViewMode.BarcodeAndText:
-                    barcods = _barcodeDetector.Process(inputImage);
-                    text = _textDetector.Process(inputImage);
+                    barcodeTask = _barcodeDetector.Process(inputImage);
+                    textTask = _textDetector.Process(inputImage);
                     break;
             }
 
             var textBlocks = new List<DetectorViewResult.TextBlock>();
             var barcodeResults = new List<DetectorViewResult.Barcode>();
 
-            if (barcods != null)
+            if (barcodeTask != null)
             {
                 try
                 {
-                    var barcodes = (await barcods).JavaCast<Java.Util.ArrayList>();
+                    var barcodes = (await barcodeTask).JavaCast<Java.Util.ArrayList>();
                     foreach (Barcode barcode in barcodes.ToEnumerable())
                     {
                         var cornerPoints = barcode.GetCornerPoints()?
@@ -336,11 +336,11 @@ public class Camera2View : FrameLayout, TextureView.ISurfaceTextureListener
                 }
             }
 
-            if (text != null)
+            if (textTask != null)
             {
                 try
                 {
-                    var vision = (await text).JavaCast<Xamarin.Google.MLKit.Vision.Text.Text>();
+                    var vision = (await textTask).JavaCast<Xamarin.Google.MLKit.Vision.Text.Text>();
                     foreach (var textBlock in vision.TextBlocks)
                     {
                         var cornerPoints = textBlock.GetCornerPoints()?
@@ -355,8 +355,7 @@ public class Camera2View : FrameLayout, TextureView.ISurfaceTextureListener
                 }
             }
 
-            var detectorViewResult = new DetectorViewResult(image.Width, image.Height, textBlocks, barcodeResults);
-            return detectorViewResult;
+            return new DetectorViewResult(image.Width, image.Height, textBlocks, barcodeResults);
         }
         catch (Exception e)
         {
@@ -469,11 +468,11 @@ class CameraInfo
 
         var streamConfigurationMap = (StreamConfigurationMap)characteristics.Get(CameraCharacteristics.ScalerStreamConfigurationMap)!;
         var _ = streamConfigurationMap.GetOutputFormats();
-        var sizes1 = streamConfigurationMap.GetOutputSizes(Class.FromType(typeof(SurfaceTexture)));
-        var sizes2 = streamConfigurationMap.GetOutputSizes(Class.FromType(typeof(ImageReader)));
+        var surfaceTextureSizes = streamConfigurationMap.GetOutputSizes(Class.FromType(typeof(SurfaceTexture)));
+        var imageReaderSizes = streamConfigurationMap.GetOutputSizes(Class.FromType(typeof(ImageReader)));
         // The first supported SurfaceTexture size is taken. The same size is used for the
         // ImageReader, with no check that the YUV output supports it.
-        var (w, h) = (sizes1[0].Width, sizes1[0].Height);
+        var (w, h) = (surfaceTextureSizes[0].Width, surfaceTextureSizes[0].Height);
 
 
         // Forçado
