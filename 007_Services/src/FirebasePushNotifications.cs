@@ -88,7 +88,7 @@ public class FirebasePushNotifications : INotificationService
     public void Cancel(LocalNotificationRequest notification)
         => throw new NotImplementedException();
 
-    public void Consume(NotificationReaction newDeliveredNotifications)
+    public void Consume(NotificationReaction notificationReaction)
         => throw new NotImplementedException();
 
     public void CancelAllDisplayedNotifications()

@@ -16,11 +16,11 @@ public class FirebasePushNotificationsReceiverService : FirebaseMessagingService
         NotificationUtils.WakeUpScreen(this);
 
         var payload = GetPayload(message);
-        var foregroundReaction = ContertMessageToReaction(ReactionEnum.Delivered, message, payload);
+        var deliveredReaction = ContertMessageToReaction(ReactionEnum.Delivered, message, payload);
         // The shown notification carries the background-displayed reaction, while storage gets the
         // delivered one.
-        var backgroundReaction = foregroundReaction.ChangeReaction(ReactionEnum.BackgroundDisplayed);
-        var clickReaction = foregroundReaction.ChangeReaction(ReactionEnum.Clicked);
+        var backgroundReaction = deliveredReaction.ChangeReaction(ReactionEnum.BackgroundDisplayed);
+        var clickReaction = deliveredReaction.ChangeReaction(ReactionEnum.Clicked);
 
         NotificationUtils.DisplayRemoteNotification(
             this,
@@ -30,7 +30,7 @@ public class FirebasePushNotificationsReceiverService : FirebaseMessagingService
             notificationStyle: AndroidNotificationStyle.GetDefaultStyle());
 
         // Runs after display, so one stored reaction is added per received message.
-        StaticNotificationStorage.AddNotifReaction(foregroundReaction);
+        StaticNotificationStorage.AddNotifReaction(deliveredReaction);
     }
 
     /// <summary>
@@ -72,7 +72,7 @@ public class FirebasePushNotificationsReceiverService : FirebaseMessagingService
     /// </summary>
     private static NotificationReaction ContertMessageToReaction(
         ReactionEnum reaction,
-        RemoteMessage m,
+        RemoteMessage message,
         IReadOnlyDictionary<string, string> payload)
     {
         // Payload title and body are fallbacks; non-empty notification fields replace them, and
@@ -81,7 +81,7 @@ public class FirebasePushNotificationsReceiverService : FirebaseMessagingService
         payload.TryGetValue("body", out var body);
         try
         {
-            var notification = m.GetNotification();
+            var notification = message.GetNotification();
             if (notification != null)
             {
                 if (!string.IsNullOrEmpty(notification.Title))
