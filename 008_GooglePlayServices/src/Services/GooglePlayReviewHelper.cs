@@ -66,8 +66,7 @@ namespace Services
 		protected virtual async Task<IReviewManager> CreateManager()
 		{
 			var activity = await _lifecycleService.GetActivityAsync ();
-			IReviewManager manager = ReviewManagerFactory.Create (activity);
-			return manager;
+			return ReviewManagerFactory.Create (activity);
 		}
 	}
 
