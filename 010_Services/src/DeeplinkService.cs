@@ -20,12 +20,12 @@ namespace Services
             ProcessIntent(lifecycleService.IntentFromOnCreate);
         }
 
-        private void LifecycleService_OnCreateEvent(Activity activity, Android.OS.Bundle a)
+        private void LifecycleService_OnCreateEvent(Activity activity, Android.OS.Bundle savedInstanceState)
         {
             ProcessIntent(activity?.Intent);
         }
 
-        private void LifecycleService_OnNewIntentEvent(Activity a, Intent intent)
+        private void LifecycleService_OnNewIntentEvent(Activity activity, Intent intent)
         {
             ProcessIntent(intent);
         }
