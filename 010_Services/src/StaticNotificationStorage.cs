@@ -184,8 +184,8 @@ namespace Services
 
         public static List<NotificationReaction> GetNotifReactions()
         {
-            var requestsJson = InitPrefs(Application.Context).GetString(ReactionsKey, null);
-            var decodedReactions = NotificationDataMapper.DecodeList<NotificationReaction>(requestsJson);
+            var reactionsJson = InitPrefs(Application.Context).GetString(ReactionsKey, null);
+            var decodedReactions = NotificationDataMapper.DecodeList<NotificationReaction>(reactionsJson);
             // A null decode result becomes an empty list, so AddNotifReaction always has a list to
             // append to.
             return decodedReactions != null ? decodedReactions : new List<NotificationReaction>();
