@@ -70,7 +70,7 @@ public class PlatformInfo : IPlatformInfo
 
         // Below API level 35 the listener is never attached, so the insets stay at zero while the
         // screen size is still updated.
-        if ((int)Build.VERSION.SdkInt < 35) // Android 15, API level 35
+        if (Build.VERSION.SdkInt < BuildVersionCodes.VanillaIceCream) // Android 15, API level 35
             return;
 
         if (_listener == null)
