@@ -158,9 +158,9 @@ namespace Widgets.Browser.Droid
             var credentials = browser.Credentials;
             if (credentials != null)
             {
-                foreach (var (host, v) in credentials)
+                foreach (var (host, login) in credentials)
                 {
-                    this.Credentials[host] = v;
+                    this.Credentials[host] = login;
                 }
             }
         }
