@@ -31,7 +31,7 @@ namespace Widgets.Camera2.Droid
             // Starts at zero size, so the view takes no space until its layout is set.
             LayoutParameters = new Android.Widget.FrameLayout.LayoutParams(0, 0);
             WidgetValue.Changed += OnWidgetChanged;
-            FrameReady += CameraScannerWidgetView_FrameReady;
+            FrameReady += Camera2WidgetView_FrameReady;
         }
 
         private void OnWidgetChanged()
@@ -48,7 +48,7 @@ namespace Widgets.Camera2.Droid
             widget.TorchValue.Subscribe(OnTorchChanged, _disposables);
         }
 
-        private void CameraScannerWidgetView_FrameReady(FrameViewResult viewResult)
+        private void Camera2WidgetView_FrameReady(FrameViewResult viewResult)
         {
             CameraScannerWidget widget = WidgetValue.Value;
             // Frames that arrive while no widget is bound are dropped.
@@ -56,9 +56,8 @@ namespace Widgets.Camera2.Droid
                 return;
             // Pixels are read lazily through viewResult, so the callback stays tied to this
             // frame's data.
-            FrameResult frame = new(CreateDetectorResult(viewResult.DetectorResult), viewResult.Width, viewResult.Height, viewResult.Rotation,
+            widget.Frame = new FrameResult(CreateDetectorResult(viewResult.DetectorResult), viewResult.Width, viewResult.Height, viewResult.Rotation,
                 (x, y) => new RgbaColor(viewResult.GetRgbaPixel(x, y)));
-            widget.Frame = frame;
         }
         
         private DetectorResult CreateDetectorResult(DetectorViewResult detectorViewResult)
