@@ -28,20 +28,19 @@ public class WindowManager2 : ISingleWindowHost
         // Pinning font scale to 1.0 keeps layouts fixed regardless of the system text size
         // setting.
         configuration.FontScale = 1.0f;
-        Context newContext = context.CreateConfigurationContext (configuration);
 
-        _context = newContext;
+        _context = context.CreateConfigurationContext (configuration);
         _startActivity = startActivity;
         _viewFactory = new ViewFactory (_context);
     }
 
     public void ShowWindow (RootWidget content)
     {
-        RootWidgetView widget = _viewFactory.GetView (content);
-        widget.Widget.IsClosedValue.Value = false;
+        RootWidgetView view = _viewFactory.GetView (content);
+        view.Widget.IsClosedValue.Value = false;
 
         // The new window starts before the old one is torn down, so the screen never goes empty.
-        _startActivity.Invoke (widget);
+        _startActivity.Invoke (view);
 
         if (_documentView is not null) {
             if (_documentView.Widget is not null) {
@@ -57,6 +56,6 @@ public class WindowManager2 : ISingleWindowHost
             _viewFactory.ReturnView (_documentView);
         }
 
-        _documentView = widget;
+        _documentView = view;
     }
 }
