@@ -26,7 +26,7 @@ namespace Widgets.Droid
             _fontScale = context.Resources!.Configuration!.FontScale;
 
             _textView = new Android.Widget.TextView(context);
-            _textView.LayoutParameters = new Android.Views.ViewGroup.LayoutParams(-2, -2);
+            _textView.LayoutParameters = new Android.Views.ViewGroup.LayoutParams(Android.Views.ViewGroup.LayoutParams.WrapContent, Android.Views.ViewGroup.LayoutParams.WrapContent);
         }
         /// <summary>
         /// Measures with a Paint instead of a TextView; the height spans the font's top to bottom

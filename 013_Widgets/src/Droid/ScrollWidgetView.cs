@@ -31,7 +31,7 @@ namespace Widgets.Droid
             _contentWrapperView = new FrameLayout(factory.Context);
             // The wrapper matches the width and wraps the height so the content can be taller than
             // the view.
-            _contentWrapperView.LayoutParameters = new LayoutParams(-1, -2);
+            _contentWrapperView.LayoutParameters = new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent);
             AddView(_contentWrapperView);
             WidgetValue.Changed += OnWidgetChanged;
             _scrollTWB = new TwoWayBinding<ScrollWidget, float>(WidgetValue, w => w.ScrollYValue, (v) => AllowedScrollTo(v * _factory.Density));
