@@ -59,13 +59,13 @@ namespace Widgets.Droid
         /// Turns a shape into an Android Path in pixels. (cx, cy) holds the last point so an arc
         /// knows where it starts.
         /// </summary>
-        private Path BuildPath(ShapeUnit u)
+        private Path BuildPath(ShapeUnit shape)
         {
             var density = _factory.Density;
             var path = new Path();
-            var (cx, cy) = u.StartPoint;
-            path.MoveTo((float)u.StartPoint.X * density, (float)u.StartPoint.Y * density);
-            foreach (var segment in u.Segments)
+            var (cx, cy) = shape.StartPoint;
+            path.MoveTo((float)shape.StartPoint.X * density, (float)shape.StartPoint.Y * density);
+            foreach (var segment in shape.Segments)
             {
                 if (segment is Polyline polyline)
                 {
@@ -95,11 +95,11 @@ namespace Widgets.Droid
                         r = length / 2;
                     }
                     var center = (start + end) * 0.5f;
-                    var mad = (float)Math.Sqrt(r * r - length * length / 4);
+                    var offset = (float)Math.Sqrt(r * r - length * length / 4);
 
                     // The center lies on one side of the chord or the other. The side flips when
                     // exactly one of the side and large-arc flags is set.
-                    var circleCenter = arc.IsRightSide != arc.IsLargeArc ? center - delta.Rotate90().Normalized() * mad : center + delta.Rotate90().Normalized() * mad;
+                    var circleCenter = arc.IsRightSide != arc.IsLargeArc ? center - delta.Rotate90().Normalized() * offset : center + delta.Rotate90().Normalized() * offset;
                     var sweepAngle1 = (start - circleCenter).GetAngleDegrees();
                     var sweepAngle2 = (end - circleCenter).GetAngleDegrees();
                     // +720 keeps the remainder positive. Example: from 350° to 10° gives r1 = 20
@@ -123,7 +123,7 @@ namespace Widgets.Droid
                     throw new Exception($"segment not supported {segment}");
                 }
             }
-            if (u.IsClosed)
+            if (shape.IsClosed)
             {
                 path.Close();
             }

@@ -64,37 +64,37 @@ namespace Widgets.Droid
                 {
                     case Android.Views.MotionEventActions.Down:
                         {
-                            var wev = new FingerDownEvent(x, y, fingerId);
+                            var fingerEvent = new FingerDownEvent(x, y, fingerId);
                             foreach (var gesture in widget.Gestures)
                             {
-                                gesture.OnEvent(wev);
+                                gesture.OnEvent(fingerEvent);
                             }
                             break;
                         }
                     case Android.Views.MotionEventActions.Move:
                         {
-                            var wev = new FingerMoveEvent(x, y, fingerId);
+                            var fingerEvent = new FingerMoveEvent(x, y, fingerId);
                             foreach (var gesture in widget.Gestures)
                             {
-                                gesture.OnEvent(wev);
+                                gesture.OnEvent(fingerEvent);
                             }
                             break;
                         }
                     case Android.Views.MotionEventActions.Up:
                         {
-                            var wev = new FingerUpEvent(x, y, fingerId);
+                            var fingerEvent = new FingerUpEvent(x, y, fingerId);
                             foreach (var gesture in widget.Gestures)
                             {
-                                gesture.OnEvent(wev);
+                                gesture.OnEvent(fingerEvent);
                             }
                             break;
                         }
                     case Android.Views.MotionEventActions.Cancel:
                         {
-                            var wev = new FingerCancelEvent(x, y, fingerId);
+                            var fingerEvent = new FingerCancelEvent(x, y, fingerId);
                             foreach (var gesture in widget.Gestures)
                             {
-                                gesture.OnEvent(wev);
+                                gesture.OnEvent(fingerEvent);
                             }
                             break;
                         }
