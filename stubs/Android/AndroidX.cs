@@ -255,11 +255,7 @@ namespace AndroidX.Core.View
 
         public static class Type
         {
-            public static int NavigationBars() => 2;
-
             public static int Ime() => 8;
-
-            public static int SystemGestures() => 16;
         }
     }
 
