@@ -25,14 +25,14 @@ namespace CalroVio.NewPages
                 Text = ": ",
                 HorizontalTextAlignment = TextAlignment.Begin,
                 FontSize = 14,
-                TextColor = (0, 0, 0, 102)
+                TextColor = ImageRepository.ColorBlackText40
             }.AutoHug();
 
             _value = new TextWidget
             {
                 HorizontalTextAlignment = TextAlignment.Begin,
                 FontSize = 14,
-                TextColor = (0, 0, 0, 204)
+                TextColor = ImageRepository.ColorBlackText80
             }.AutoHug();
 
             var stack = new HorizontalStackWidget

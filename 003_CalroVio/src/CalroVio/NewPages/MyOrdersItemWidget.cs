@@ -94,7 +94,7 @@ internal class MyOrdersItemWidget : OverflowWidget
             {
                 Text = "Recalculate",
                 BorderRadius = 6,
-                BorderStrokeColor = 0xd4e8feff,
+                BorderStrokeColor = ImageRepository.ColorBlue_d4e8fe,
                 StyleId = "Secondary",
                 Constraints =
                 {

@@ -72,7 +72,7 @@ namespace CalroVio.NewPages
                 Text = item.IsSignificantWear ? "Significant wear" : "",
                 HorizontalTextAlignment = TextAlignment.Begin,
                 FontSize = 14,
-                TextColor = (0, 0, 0, 102)
+                TextColor = ImageRepository.ColorBlackText40
             };
             var conditionWidget = new VerticalGridWidget
             {

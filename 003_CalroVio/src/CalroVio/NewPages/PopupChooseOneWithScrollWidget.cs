@@ -92,7 +92,7 @@ internal class PopupChooseOneWithScrollWidget : PopupWidget3Base
             var text = new TextWidget
             {
                 Text = name,
-                TextColor = selected? ImageRepository.ColorBlueMain : 204u,
+                TextColor = selected? ImageRepository.ColorBlueMain : ImageRepository.ColorBlackText80,
                 Multiline = true,
                 HorizontalTextAlignment = TextAlignment.Begin,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -133,7 +133,7 @@ internal class PopupChooseOneWithScrollWidget : PopupWidget3Base
     {
         foreach (var (name, textWidget) in _texts)
         {
-            textWidget.TextColor = name == text ? ImageRepository.ColorBlueMain : 204u;
+            textWidget.TextColor = name == text ? ImageRepository.ColorBlueMain : ImageRepository.ColorBlackText80;
         }
 
     }
